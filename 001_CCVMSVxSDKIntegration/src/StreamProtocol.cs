@@ -1,0 +1,9 @@
+namespace CCVMSVxSDKIntegration
+{
+    public enum StreamProtocol
+    {
+        RtspRtp = 0,
+        MJPEG = 1
+    }
+
+}
