@@ -23,19 +23,19 @@ namespace CCVMSVxSDKIntegration
         #region Class Variables
         private static readonly VmsPlaySpeed[] _supportedPlaySpeeds = new VmsPlaySpeed[]
         {
-            VmsPlaySpeed.SpeedReverse,
-            VmsPlaySpeed.SpeedSlowRewind,
-            VmsPlaySpeed.SpeedThirdRewind,
-            VmsPlaySpeed.SpeedQuarterRewind,
-            VmsPlaySpeed.SpeedPause,
-            VmsPlaySpeed.SpeedQuarter,
-            VmsPlaySpeed.SpeedThird,
-	        VmsPlaySpeed.Speed1x,
-            VmsPlaySpeed.Speed2x,
-            VmsPlaySpeed.Speed4x,
-            VmsPlaySpeed.Speed8x,
-            VmsPlaySpeed.Speed16x,
+            VmsPlaySpeed.Reverse,
+            VmsPlaySpeed.SlowReverse,
+            VmsPlaySpeed.Pause,
+            VmsPlaySpeed.SlowForward,
+	        VmsPlaySpeed.Forward,
+            VmsPlaySpeed.Forward_x2,
+            VmsPlaySpeed.Forward_x4,
+            VmsPlaySpeed.Forward_x8,
+            VmsPlaySpeed.Forward_x16,
         };
+        // The buttons send no arguments besides their action name.
+        private static readonly object[] PatternsAction = new object[0];
+        private static readonly object[] ExportAction = new object[0];
         private readonly CustomActionButton _patternsButton;
         private readonly CustomActionButton _exportButton;
         private VxSDKProcessor _vxSdkprocessor;

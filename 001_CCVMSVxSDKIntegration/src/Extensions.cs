@@ -13,20 +13,22 @@ namespace CCVMSVxSDKIntegration
         {
             switch (speed)
             {
-                case VmsPlaySpeed.X0_03125: return 1;
-                case VmsPlaySpeed.X0_0625: return 2;
-                case VmsPlaySpeed.X0_125: return 4;
-                case VmsPlaySpeed.X0_25: return 8;
-                case VmsPlaySpeed.X0_50: return 16;
-                // This case falls through, so 0.75x plays at the same value as 1x.
-                case VmsPlaySpeed.X0_75: 
-                case VmsPlaySpeed.X1_0: return 32;
-                case VmsPlaySpeed.X_0_0_03125: return -1;
-                case VmsPlaySpeed.X_0_0625: return -2;
-                case VmsPlaySpeed.X_0_125: return -4;
-                case VmsPlaySpeed.X_0_25: return -8;
-                case VmsPlaySpeed.X_0_50: return -16;
-                case VmsPlaySpeed.X_0_5: return -32;
+                case VmsPlaySpeed.SlowForward: return 16;
+                case VmsPlaySpeed.Forward: return 32;
+                case VmsPlaySpeed.Forward_x2: return 64;
+                case VmsPlaySpeed.Forward_x4: return 128;
+                case VmsPlaySpeed.Forward_x8: return 256;
+                case VmsPlaySpeed.Forward_x16: return 512;
+                case VmsPlaySpeed.Forward_x32: return 1024;
+                case VmsPlaySpeed.Forward_x64: return 2048;
+                case VmsPlaySpeed.SlowReverse: return -16;
+                case VmsPlaySpeed.Reverse: return -32;
+                case VmsPlaySpeed.Reverse_x2: return -64;
+                case VmsPlaySpeed.Reverse_x4: return -128;
+                case VmsPlaySpeed.Reverse_x8: return -256;
+                case VmsPlaySpeed.Reverse_x16: return -512;
+                case VmsPlaySpeed.Reverse_x32: return -1024;
+                case VmsPlaySpeed.Reverse_x64: return -2048;
                 default: return 0;
             }
         }

@@ -22,7 +22,7 @@ namespace CCVMSVxSDKIntegration
             _camera = camera;
             _protocol = protocol;
             // Any protocol other than RTSP or MJPEG maps to HTTP MPEG-2 transport stream.
-            _diProtocol = _protocol == StreamProtocol.RTSP
+            _diProtocol = _protocol == StreamProtocol.RtspRtp
                 ? DataInterface.StreamProtocols.RTP_RTSP_UDP
                 : _protocol == StreamProtocol.MJPEG
                     ? DataInterface.StreamProtocols.HTTP_MJPG

@@ -31,7 +31,7 @@ namespace CCVMSVxSDKIntegration
         public VxCamera(SessionInfo sessionInfo, VXSystem dvrSystem) : base(sessionInfo)
         {
             _dvrSystem = dvrSystem;
-            _playSpeed = Extensions.ToVxSpeed(VmsPlaySpeed.SpeedPlus1);
+            _playSpeed = Extensions.ToVxSpeed(VmsPlaySpeed.Forward);
             
             var vxDevices = _dvrSystem.Devices;
 
@@ -427,7 +427,7 @@ namespace CCVMSVxSDKIntegration
                     Trace.WriteLine("CCVMSVxSDK: VxCamera DoSnapShot Live");
                     SaveSnapshotLive();
                 }
-                else if (SessionInfo.PlayMode == VideoPlayMode.Recorded)
+                else if (SessionInfo.PlayMode == VideoPlayMode.Stored)
                 {
                     Trace.WriteLine("CCVMSVxSDK: VxCamera DoSnapShot stored");
                     SaveSnapshotRecorded();

@@ -76,7 +76,7 @@ namespace CCVMSVxSDKIntegration
         /// <returns></returns>
         public override ActionResult Initialize()
         {
-            var result = ActionResult.Success;
+            var result = ActionResult.Succeeded;
             try
             {
                 result = base.Initialize();
@@ -93,7 +93,7 @@ namespace CCVMSVxSDKIntegration
         public override ActionResult IsFeatureSupported(SupportedFeature feature, out bool isSupported)
         {
             isSupported = true;
-            return ActionResult.Success;
+            return ActionResult.Succeeded;
         }
     }
 

@@ -55,7 +55,7 @@ namespace Zalmelin.Security.CCVMS.Core
         {
             get
             {
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Zalmelin\Command Centre\CCVMS");
+                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalmelin", "Command Centre", "CCVMS");
             }
         }
 
@@ -148,7 +148,7 @@ namespace Zalmelin.Security.CCVMS.Core
                 // MiB.
                 target.ArchiveAboveSize = 1048576; // 1Mb approx
                 target.ConcurrentWrites = false;
-                target.FileName = LogFilePath + "\\" + LogFileName + ".log";
+                target.FileName = Path.Combine(LogFilePath, LogFileName + ".log");
                 // Call-site capture is costly, so it is added to the layout only at Debug or Trace
                 // verbosity.
                 target.Layout = "${date:format=yyyy-MM-dd HH\\:mm\\:ss\\:fff}, ${gdc:VMSProcessName}[${gdc:VMSProcessId}:${mdc:ThreadId}], ${mdc:VMSLogLevel}, [${mdc:VMSIdentity}]" + (minimumLogLevel <= LogLevel.Debug ? "(${callsite}) " : "") + "${message}";
@@ -355,6 +355,8 @@ namespace Zalmelin.Security.CCVMS.Core
         /// <param name="args">Formatted argument list.</param>
         [Obsolete("Use Info()")]
         public void WriteLine(string text, params Object[] args) { Info(text, args); }
+        /// <summary>Write the given text message to file in the given category.</summary>
+        public void WriteLine(string text, VmsLogType category) { InternalLog(text, category); }
 
         /// <summary>Write the given text message to file to indicate a call is being made to the SDK .</summary>
         /// <param name="text">Text message to write.</param>

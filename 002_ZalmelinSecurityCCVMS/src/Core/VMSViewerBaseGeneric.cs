@@ -513,8 +513,8 @@ namespace Zalmelin.Security.CCVMS.Core
 
         void InstallOptionalUIComponents()
         {
-            // Only AdjustPTZPresetsPane adds a toolbar button. Any other value in
-            // OptionalUserInterfaces throws here, during construction.
+            // Only AdjustPTZPresetsPane adds a toolbar button; SaveXMLPresetsPane (the pane that
+            // button opens) is created in GetPTZPresets. Any other value throws here.
             if (this.OptionalUserInterfaces == null) return;
 
             Assembly asm = Assembly.GetExecutingAssembly();
@@ -529,6 +529,8 @@ namespace Zalmelin.Security.CCVMS.Core
                             this.AddToolbarButton(new VMSToolbarItem(VmsToolbarId.PTZ, VmsToolbarItemId.AdjustPTZPresets, VmsViewerAction.ShowAdjustPTZPresetsLightbox, toolbarImage, this.PerformActionAsync, "Adjust PTZ Presets"));
                             break;
                         }
+                    case VMSOptionalUserInterfaces.SaveXMLPresetsPane:
+                        break;
                     default: throw new NotImplementedException("Unsupported interface option: " + importantUnsupportedUi);
                 }
             }

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using System.ServiceModel;
-using genericCompanyGateway;
 using Zalmelin.Security.CCVMS.Core;
 using Zalmelin.Security.CCVMS.ThirdParty.Utils;
-using Zalmelin.Security.CCVMS.ThirdParty.Wcf;
-using Zalmelin.Security.CCVMS.ThirdParty.Utils.Contracts;
 using System.IO;
 
 namespace Zalmelin.Security.CCVMS.ThirdParty

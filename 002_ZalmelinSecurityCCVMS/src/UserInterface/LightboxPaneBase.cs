@@ -6,7 +6,6 @@ namespace Zalmelin.Security.CCVMS.UserInterface
     using System.Windows.Forms;
 
     using Zalmelin.Security.CCVMS.Core;
-    using Zalmelin.Security.CCVMS.Core.Properties;
 
     /// <summary>
     /// Base class for CCVMS lightbox controls.

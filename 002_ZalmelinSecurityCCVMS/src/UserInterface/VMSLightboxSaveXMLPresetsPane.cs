@@ -68,8 +68,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             _saveXMLDel = saveXMLDel;
             _adjustPresetDel = adjustPresetDel;
             // The presets element is named per integration, for example "Dome" gives
-            // "DomePresets".
-            _presetsXMLElement = integrationName + "Presets";
+            // "DomePresets"; characters not allowed in a name are encoded.
+            _presetsXMLElement = XmlConvert.EncodeLocalName(integrationName + "Presets");
 
             _gotoPresetPane = gotoPresetPane;
 
@@ -102,10 +102,10 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         {
             string newPresetConfig = null;
             // The delegate returns the new preset data through the out parameter. Data is stored
-            // only on Success with a non-null value.
-            AdjustPTZStatus result = _adjustPresetDel(AdjustPTZAction.SetToCurrentLocation, e.Name, out newPresetConfig);
+            // only on Succeeded with a non-null value.
+            ActionResult result = _adjustPresetDel(AdjustPTZAction.SetToCurrentLocation, e.Name, out newPresetConfig);
 
-            if (result == AdjustPTZStatus.Success && newPresetConfig != null)
+            if (result == ActionResult.Succeeded && newPresetConfig != null)
             {
                 _presetPositions[e.Name] = newPresetConfig;
                 SaveConfigChanges();

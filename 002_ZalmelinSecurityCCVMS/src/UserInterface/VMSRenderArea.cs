@@ -14,12 +14,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
     /// </summary>
     public sealed class VMSRenderArea : UserControl
     {
-        /// <summary>
-        /// One wheel notch. Partial deltas round toward zero: 240 gives 2, -120 gives -1, 60 gives
-        /// 0.
-        /// </summary>
-        private const int MOUSE_DELTA = 120;
-        
+        // The wheel delta is sent raw (120 per notch), as the viewer's own wheel handler does;
+        // the SDK side turns it into notches.
         private IContainer components = null;
         public VMSDelegates.PerformActionDelegate _perfAction = null;
                 
@@ -86,7 +82,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
         public void OnVideoMouseWheel(object sender, MouseEventArgs e)
         {
-            _perfAction(VmsViewerAction.MouseWheelZoom, e.Delta/MOUSE_DELTA);
+            _perfAction(VmsViewerAction.MouseWheelZoom, e.Delta);
         }
         public void OnVideoMouseMove(object sender, MouseEventArgs e)
         {

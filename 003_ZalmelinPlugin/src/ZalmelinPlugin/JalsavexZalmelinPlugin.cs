@@ -31,7 +31,7 @@ namespace ZalmelinPlugin
 
             // information.png must sit beside the assembly or Image.FromFile throws and the
             // plug-in fails to construct.
-            d_about_button = new CustomActionButton(this, "About", new object[] { (int)Iris.OpenStart }, System.Drawing.Image.FromFile(imagePath + "\\information.png"), "About Jalsavex Zalmelin Plugin");
+            d_about_button = new CustomActionButton(this, "About", new object[] { (int)Iris.OpenStart }, System.Drawing.Image.FromFile(Path.Combine(imagePath, "information.png")), "About Jalsavex Zalmelin Plugin");
             this.AddCustomActionButton(d_about_button);
         }
 

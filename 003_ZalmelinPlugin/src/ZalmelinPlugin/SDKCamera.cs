@@ -144,7 +144,7 @@ namespace ZalmelinPlugin
                     {
                         String s = String.Format("ptz?camera_id={0}&go_preset={1}", d_camera.id, preset.id);
                         LogMessage("DoGotoPreset [" + s + "]");
-                        HttpGet(s);
+                        HttpGet(s)?.Close();
                         return true;
                     }
                 }
@@ -162,7 +162,7 @@ namespace ZalmelinPlugin
             {
                 // Format is move=pan.tilt.zoom. d_camera null throws here and is reported as
                 // failure.
-                HttpGet(String.Format("ptz?camera_id={0}&move={1}.{2}.{3}", d_camera.id, speed.Pan, -speed.Tilt, speed.Zoom));
+                HttpGet(String.Format("ptz?camera_id={0}&move={1}.{2}.{3}", d_camera.id, speed.Pan, -speed.Tilt, speed.Zoom))?.Close();
             }
             catch
             {
@@ -405,6 +405,7 @@ namespace ZalmelinPlugin
             }
 
             CameraResponse cameraResp = JsonConvert.DeserializeObject<CameraResponse>(new StreamReader(response.GetResponseStream()).ReadToEnd());
+            response.Close();
 
             // CameraId is "id[:feed[:track]]" with 1-based feed and track indexes, for example
             // "5:2:1".
@@ -628,6 +629,7 @@ namespace ZalmelinPlugin
             else
             {
                 SiteDetails siteDetails = JsonConvert.DeserializeObject<SiteDetails>(new StreamReader(response.GetResponseStream()).ReadToEnd());
+                response.Close();
 
                 if (siteDetails == null)
                 {
@@ -654,6 +656,7 @@ namespace ZalmelinPlugin
             else
             {
                 LicenseResponse licenseResp = JsonConvert.DeserializeObject<LicenseResponse>(new StreamReader(response.GetResponseStream()).ReadToEnd());
+                response.Close();
 
                 foreach (License license in licenseResp.licenses)
                 {

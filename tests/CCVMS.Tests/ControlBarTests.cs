@@ -1,0 +1,377 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+using Zalmelin.Security.CCVMS.Core;
+using Zalmelin.Security.CCVMS.Remoting;
+using Zalmelin.Security.CCVMS.UserInterface;
+
+namespace CCVMS.Tests
+{
+    /// <summary>
+    /// The camera control bar as the viewer joins it: its buttons, trackbar and hotkeys reach the
+    /// viewer's actions, which are recorded where they reach the SDK side.
+    /// </summary>
+    public class ControlBarTests
+    {
+        [Fact]
+        public void EachKindOfBarButtonReachesItsViewerAction()
+        {
+            using (var host = ControlBarTestHost.StartStored(DateTime.UtcNow.AddHours(-1)))
+            {
+                host.Sdk.Clear();
+                // Plain item: Play sends PlayForwards, which sets the Forward speed.
+                host.Button<VMSToolbarItem>("_playButton").PerformClick();
+                host.WaitForCall("SetPlaySpeed(Forward)");
+
+                // Tap item: press steps a frame, release settles into pause.
+                var step = host.Button<VMSToolbarTapItem>("_stepForwardsButton");
+                ControlBarTestHost.CallProtected(step, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                ControlBarTestHost.CallProtected(step, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                host.WaitForCall("StepForward()");
+                host.WaitForCall("SetPlaySpeed(Pause)");
+
+                // Toggle item: unpins the advanced options, then pins them again.
+                var unpin = host.Button<VMSToolbarToggleItem>("_unpinButton");
+                unpin.PerformClick();
+                host.WaitFor(() => !host.ViewerField<bool>("_advancedOptionsPinned"));
+                unpin.PerformClick();
+                host.WaitFor(() => host.ViewerField<bool>("_advancedOptionsPinned"));
+
+                // Expander: shows the advanced options.
+                ControlBarTestHost.CallPublic(host.BarField<object>("_expanderButton"), "PerformClick");
+                host.WaitFor(() => host.ViewerField<Control>("_advancedOptions").Visible);
+
+                // Settings button: a left click opens the settings lightbox directly.
+                var gear = host.BarField<ImageButton>("_settingsButton");
+                ControlBarTestHost.CallProtected(gear, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                object settingsLightbox = host.ViewerField<object>("_lightbox");
+                Assert.NotNull(settingsLightbox);
+
+                // Date selection opens another lightbox, the time jump.
+                host.Button<VMSToolbarItem>("_dateSelectionButton").PerformClick();
+                host.WaitFor(() => host.ViewerField<object>("_lightbox") != settingsLightbox);
+            }
+        }
+
+        [Fact]
+        public void TrackbarDragPlaysStoredAtDropTimeAndLiveEdgeGoesLive()
+        {
+            DateTime playTime = DateTime.UtcNow.AddHours(-1);
+            using (var host = ControlBarTestHost.StartStored(playTime))
+            {
+                Control trackbar = host.BarField<Control>("_trackbar");
+
+                host.SettleTrackbarAt(playTime);
+                int centre = trackbar.Width / 2;
+                // 1024 / height milliseconds per pixel, so 100 px left of the play time.
+                DateTime expected = playTime.AddMilliseconds(-100 * (1024 / trackbar.Height));
+                host.Drag(trackbar, centre, centre - 100);
+                host.WaitForCall("PlayStored(" + expected.ToString("o") + ")");
+
+                DateTime nearLive = DateTime.UtcNow.AddSeconds(-2);
+                host.SettleTrackbarAt(nearLive);
+                host.Drag(trackbar, centre, centre + 100);
+                host.WaitForCall("PlayLive()");
+            }
+        }
+
+        [Fact]
+        public void FailedActionPutsBarInErrorStateAndDisablesItsButtons()
+        {
+            using (var host = ControlBarTestHost.StartStored(DateTime.UtcNow.AddHours(-1)))
+            {
+                host.Sdk.FailingCall = "SetPlaySpeed(Reverse)";
+                var play = host.Button<VMSToolbarItem>("_playButton");
+                host.Button<VMSToolbarItem>("_playBackwardsButton").PerformClick();
+                host.WaitFor(() => host.Bar.InErrorState);
+
+                Assert.False(play.Enabled);
+                Assert.False(host.BarField<Control>("_trackbar").Enabled);
+                Assert.True(host.BarField<ImageButton>("_settingsButton").Enabled);
+
+                int calls = host.Sdk.Calls.Length;
+                play.PerformClick();
+                host.Pump(300);
+                Assert.Equal(calls, host.Sdk.Calls.Length);
+            }
+        }
+
+        [Theory]
+        [InlineData(VmsEventPlaybackMode.Loop)]
+        [InlineData(VmsEventPlaybackMode.Pause)]
+        public void PlayingOutOfTheEventWindowLoopsOrPausesAsModeSays(VmsEventPlaybackMode mode)
+        {
+            DateTime eventTime = DateTime.UtcNow.AddHours(-1);
+            ControlBarTestViewer.EventModeForNextViewer = mode;
+            using (var host = ControlBarTestHost.Create())
+            {
+                // Default settings: 15 s before and after the event.
+                host.Viewer.StoredDateAndTime = eventTime;
+                host.Start(VmsViewerAction.PlayStored, eventTime.AddSeconds(-15));
+
+                host.SettleTrackbarAt(eventTime);
+                host.Sdk.Clear();
+                host.Sdk.RaiseFrameTime(eventTime.AddSeconds(16));
+
+                if (mode == VmsEventPlaybackMode.Loop)
+                    host.WaitForCall("PlayStored(" + eventTime.AddSeconds(-15).ToString("o") + ")");
+                else
+                    host.WaitForCall("SetPlaySpeed(Pause)");
+            }
+        }
+
+        [Fact]
+        public void CtrlHotkeyShowsHintsAndClicksItsButton()
+        {
+            using (var host = ControlBarTestHost.StartStored(DateTime.UtcNow.AddHours(-1)))
+            {
+                host.Key(ControlBarTestHost.WM_KEYDOWN, Keys.ControlKey);
+                Assert.True(host.Bar.HotkeysVisible);
+
+                host.Key(ControlBarTestHost.WM_KEYDOWN, Keys.G);
+                host.Key(ControlBarTestHost.WM_KEYUP, Keys.G);
+                host.WaitForCall("SetPlaySpeed(Pause)");
+            }
+        }
+    }
+
+    /// <summary>
+    /// A viewer over the recording SDK. Its settings file name and event mode are read by the
+    /// base constructor, so they come from statics set before construction.
+    /// </summary>
+    internal class ControlBarTestViewer : VMSViewerBaseGeneric<IRemoteServerWebInterface>
+    {
+        internal static string SettingsFileForNextViewer;
+        internal static VmsEventPlaybackMode EventModeForNextViewer = VmsEventPlaybackMode.Loop;
+
+        public ControlBarTestViewer(ISDKInterface sdk) : base(sdk, LicensingInfo.ThirdPartyInfo) { }
+
+        protected override string LoggerFileName { get { return "controlbar_test_log"; } }
+        protected override string SettingsFileName { get { return SettingsFileForNextViewer; } }
+        protected override VmsEventPlaybackMode EventDefault { get { return EventModeForNextViewer; } }
+    }
+
+    /// <summary>
+    /// Records each call that reaches the SDK side as "Name(argument)".
+    /// </summary>
+    internal class ControlBarTestSdk : ISDKInterface
+    {
+        private readonly List<string> _calls = new List<string>();
+        public string FailingCall;
+
+#pragma warning disable 67 // the viewer subscribes; these tests raise only SetFrameTime
+        public event Action<DateTime> SetFrameTime;
+        public event Func<VMSRenderArea> GetRenderArea;
+        public event Action<string, VmsLogType> WriteToLog;
+        public event Action<string, VMSErrorPaneImage> OnError;
+        public event Action OnResumeFromError;
+        public event Action<string> SetLastError;
+        public event VMSDelegates.SaveXMLConfig SaveDVRConfiguration;
+        public event VMSDelegates.SaveXMLConfig SaveCameraConfiguration;
+#pragma warning restore 67
+
+        public string[] Calls { get { lock (_calls) return _calls.ToArray(); } }
+        public void Clear() { lock (_calls) _calls.Clear(); }
+        public bool IsLive { get; private set; }
+        public bool PtzEnabled { get { return false; } }
+        public VmsPlaySpeed[] SupportedSpeeds
+        {
+            get { return Enum.GetValues(typeof(VmsPlaySpeed)).Cast<VmsPlaySpeed>().Where(x => x != VmsPlaySpeed.None && x != VmsPlaySpeed.Max).ToArray(); }
+        }
+        public string DVRConfiguration { set { } }
+        public string CameraConfiguration { set { } }
+
+        /// <summary>Raises SetFrameTime from another thread, as an SDK does.</summary>
+        public void RaiseFrameTime(DateTime timeUTC)
+        {
+            Task.Run(() => SetFrameTime(timeUTC)).Wait();
+        }
+
+        private ActionResult Record(string call)
+        {
+            lock (_calls)
+                _calls.Add(call);
+            return call == FailingCall ? ActionResult.Failed : ActionResult.Succeeded;
+        }
+
+        public ActionResult IsFeatureSupported(SupportedFeature feature, out bool isSupported)
+        {
+            isSupported = true;
+            return ActionResult.Succeeded;
+        }
+
+        public ActionResult Initialize(DVRConfiguration config) { return Record("Initialize()"); }
+        public ActionResult PlayLive() { IsLive = true; return Record("PlayLive()"); }
+        public ActionResult PlayStored(DateTime timeUTC) { IsLive = false; return Record("PlayStored(" + timeUTC.ToString("o") + ")"); }
+        public ActionResult SetPlaySpeed(VmsPlaySpeed speed) { return Record("SetPlaySpeed(" + speed + ")"); }
+        public ActionResult TakeSnapshot() { return Record("TakeSnapshot()"); }
+        public ActionResult StepForward() { return Record("StepForward()"); }
+        public ActionResult StepBackward() { return Record("StepBackward()"); }
+        public ActionResult PerformMouseWheelZoom(int delta) { return Record("PerformMouseWheelZoom(" + delta + ")"); }
+        public ActionResult ChangePanTiltZoomSpeed(int panSpeed, int tiltSpeed, int zoomSpeed) { return Record("ChangePanTiltZoomSpeed()"); }
+        public ActionResult GotoPreset(string presetName) { return Record("GotoPreset(" + presetName + ")"); }
+        public ActionResult GetPTZPresets(out string[] presetNames) { presetNames = new string[0]; return ActionResult.Succeeded; }
+        public ActionResult AdjustPTZPreset(AdjustPTZAction action, string presetName, out string presetData) { presetData = ""; return Record("AdjustPTZPreset()"); }
+        public ActionResult GetCustomSetting(string settingName, out string[] options) { options = new string[0]; return ActionResult.Succeeded; }
+        public ActionResult CustomAction(string action, object[] args) { return Record("CustomAction(" + action + ")"); }
+        public void OnRenderAreaResized(object sender, EventArgs e) { }
+        public void OnHandleDestroyed(EventArgs e) { }
+    }
+
+    /// <summary>
+    /// A shown form holding a test viewer, on the test's thread, which pumps its messages while
+    /// waiting.
+    /// </summary>
+    internal sealed class ControlBarTestHost : IDisposable
+    {
+        public const int WM_KEYDOWN = 0x0100;
+        public const int WM_KEYUP = 0x0101;
+        private static readonly Type ViewerBaseType = typeof(VMSViewerBaseGeneric<IRemoteServerWebInterface>);
+
+        private readonly Form _form;
+        private readonly string _settingsFile;
+        public readonly ControlBarTestSdk Sdk = new ControlBarTestSdk();
+        public readonly ControlBarTestViewer Viewer;
+        public readonly VMSCameraControlBar Bar;
+
+        private ControlBarTestHost()
+        {
+            _settingsFile = "controlbar_test_" + Guid.NewGuid().ToString("N");
+            ControlBarTestViewer.SettingsFileForNextViewer = _settingsFile;
+            Viewer = new ControlBarTestViewer(Sdk) { Dock = DockStyle.Fill };
+            Bar = ViewerField<VMSCameraControlBar>("_cameraControlBar");
+            _form = new Form { ClientSize = new Size(640, 480), StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) };
+            _form.Controls.Add(Viewer);
+            _form.Show();
+            // Privileges without the hide-controls bit show the control bar.
+            Viewer.LivePrivilege = 0;
+            Pump(100);
+        }
+
+        public static ControlBarTestHost Create()
+        {
+            return new ControlBarTestHost();
+        }
+
+        /// <summary>
+        /// Sets the state a passed licence check leaves, then starts as viewStored does: Initialize,
+        /// stored play, and the queued actions let through.
+        /// </summary>
+        public static ControlBarTestHost StartStored(DateTime playTimeUTC)
+        {
+            var host = new ControlBarTestHost();
+            host.Start(VmsViewerAction.PlayStored, playTimeUTC);
+            return host;
+        }
+
+        public void Start(VmsViewerAction play, DateTime playTimeUTC)
+        {
+            ViewerBaseType.GetField("_licensed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Viewer, true);
+            Viewer.PerformAction(VmsViewerAction.Initialize);
+            Viewer.PerformAction(play, playTimeUTC);
+            ViewerField<ManualResetEvent>("_initializeComplete").Set();
+            Pump(50);
+        }
+
+        public T ViewerField<T>(string name)
+        {
+            return (T)ViewerBaseType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Viewer);
+        }
+
+        public T BarField<T>(string name)
+        {
+            return (T)typeof(VMSCameraControlBar).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Bar);
+        }
+
+        public T Button<T>(string name) where T : VMSToolbarItem
+        {
+            return BarField<T>(name);
+        }
+
+        public static void CallProtected(object target, string method, EventArgs e)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(target, new object[] { e });
+        }
+
+        public static void CallPublic(object target, string method)
+        {
+            target.GetType().GetMethod(method, Type.EmptyTypes).Invoke(target, null);
+        }
+
+        /// <summary>
+        /// Sends a key message through the viewer's key preview, as a focused child would.
+        /// </summary>
+        public void Key(int msg, Keys key)
+        {
+            object[] args = { Message.Create(Viewer.Handle, msg, (IntPtr)(int)key, IntPtr.Zero) };
+            ViewerBaseType.GetMethod("ProcessKeyPreview", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Viewer, args);
+        }
+
+        /// <summary>
+        /// Delivers a frame time from the SDK, then lets the trackbar's timer finish any drag
+        /// return and centre the trackbar on that time.
+        /// </summary>
+        public void SettleTrackbarAt(DateTime frameTimeUTC)
+        {
+            Sdk.RaiseFrameTime(frameTimeUTC);
+            Control trackbar = BarField<Control>("_trackbar");
+            Func<string, object> field = name => trackbar.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(trackbar);
+            WaitFor(() => (int)field("m_dragReturnSteps") == 0 && (DateTime)field("m_centreTimeUTC") == frameTimeUTC);
+        }
+
+        /// <summary>
+        /// Drags the trackbar's indicator from one x to another and drops it, with no timer tick
+        /// in between so the drop time depends on the offset alone.
+        /// </summary>
+        public void Drag(Control trackbar, int fromX, int toX)
+        {
+            int y = trackbar.Height / 2;
+            CallProtected(trackbar, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, fromX, y, 0));
+            CallProtected(trackbar, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, toX, y, 0));
+            CallProtected(trackbar, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, toX, y, 0));
+        }
+
+        public void Pump(int milliseconds)
+        {
+            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            while (DateTime.UtcNow < end)
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        public void WaitFor(Func<bool> condition)
+        {
+            DateTime end = DateTime.UtcNow.AddSeconds(5);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out; SDK calls: " + string.Join(", ", Sdk.Calls));
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+        }
+
+        public void WaitForCall(string call, int count = 1)
+        {
+            WaitFor(() => Sdk.Calls.Count(x => x == call) >= count);
+        }
+
+        public void Dispose()
+        {
+            ControlBarTestViewer.EventModeForNextViewer = VmsEventPlaybackMode.Loop;
+            _form.Dispose();
+            Pump(50);
+            string path = Path.Combine(VMSConfigAccess.SettingsFolder, _settingsFile + ".conf");
+            if (File.Exists(path))
+                File.Delete(path);
+        }
+    }
+}

@@ -1,0 +1,400 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CCVMSVxSDKIntegration;
+using VxSdkNet;
+using Xunit;
+using Zalmelin.Security.CCVMS.Core;
+using Zalmelin.Security.CCVMS.ThirdParty;
+
+namespace CCVMS.Tests
+{
+    /// <summary>
+    /// The VxSDK plug-in (001) against the VxSdkNet stand-in. The stand-in refuses the licence at
+    /// login, so each test starts where a passed check leaves the plug-in: a VxCamera built on a
+    /// system taken from the stand-in without logging in.
+    /// </summary>
+    public class VxPluginTests : IDisposable
+    {
+        private const string SystemXml = @"<System user='operator' password='secret'>
+  <Device name='Gate PTZ' type='Camera'>
+    <DataSource name='Gate PTZ Video' type='Video'>
+      <Interface protocol='RTP_RTSP_UDP' format='H264' encoding='video/H264' multicast='true' />
+      <Interface protocol='HTTP_MJPG' format='MJPEG' encoding='video/jpeg' multicast='false' />
+      <Ptz>
+        <Preset name='Gate' />
+        <Preset name='Road' />
+        <Pattern name='Fence sweep' />
+      </Ptz>
+      <Clip start='2023-03-10T06:00:00Z' end='2023-03-10T07:00:00Z' />
+    </DataSource>
+  </Device>
+  <Device name='Encoder 7' type='Encoder'>
+    <DataSource name='Dock' type='Video'>
+      <Interface protocol='HTTP_MJPG' format='MJPEG' encoding='video/jpeg' multicast='false' />
+    </DataSource>
+  </Device>
+</System>";
+
+        private static readonly DateTime ClipStart = new DateTime(2023, 3, 10, 6, 0, 0, DateTimeKind.Utc);
+        private readonly string _folder;
+        private VxPluginCamera _camera;
+
+        public VxPluginTests()
+        {
+            IsolatedRegistry.Ensure();
+            _folder = Path.Combine(Path.GetTempPath(), "vxplugin-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(_folder);
+            File.WriteAllText(Path.Combine(_folder, "system.xml"), SystemXml);
+            Environment.SetEnvironmentVariable(VXSystem.SystemFileVariable, Path.Combine(_folder, "system.xml"));
+            // As the host starts the library: camera actions run on the SDK (UI) thread.
+            typeof(CameraBase).GetProperty("RunInSdkThread", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+        }
+
+        public void Dispose()
+        {
+            _camera?.Stop();
+            foreach (var form in VxPluginUi.OpenForms<Form>().Where(f => f is PatternForm || f is ExportManagerForm))
+            {
+                VxPluginUi.OnUi(form, form.Close);
+            }
+            Environment.SetEnvironmentVariable(VXSystem.SystemFileVariable, null);
+            Directory.Delete(_folder, true);
+        }
+
+        private static SessionInfo Session(string camera, string password = "secret")
+        {
+            return new SessionInfo(new DVRConfiguration("127.0.0.1", "operator", password, "VX", camera, "", "", true, 3));
+        }
+
+        private VxPluginCamera Start(string cameraName = "Gate PTZ")
+        {
+            var system = new VXSystem("127.0.0.1", "none");
+            _camera = new VxPluginCamera(Session(cameraName), system);
+            Assert.True(_camera.Call("Start"));
+            return _camera;
+        }
+
+        private static DateTime WaitForTimestamp(VxPluginCamera camera, Func<DateTime, bool> condition)
+        {
+            var limit = DateTime.UtcNow.AddSeconds(10);
+            DateTime time;
+            while (!condition(time = camera.StoredVideoTimestampUTC()) && DateTime.UtcNow < limit)
+            {
+                Thread.Sleep(20);
+            }
+            return time;
+        }
+
+        [Fact]
+        public void CameraIsFoundByDeviceNameOrElseByItsDataSourceName()
+        {
+            var system = new VXSystem("127.0.0.1", "none");
+
+            Assert.Same(system.Devices[0], new VxCamera(Session("Gate PTZ"), system).GetCamera());
+            var byDataSource = new VxCamera(Session("Dock"), system);
+            Assert.Equal("Encoder 7", byDataSource.GetCamera().Name);
+            Assert.False(byDataSource.IsPTZSupported);
+        }
+
+        [Fact]
+        public void MissingCameraFailsWithItsError()
+        {
+            var session = Session("Back door");
+
+            var error = Assert.Throws<Exception>(() => new VxCamera(session, new VXSystem("127.0.0.1", "none")));
+
+            Assert.Equal("Specified camera was not found in DVR system.", error.Message);
+            Assert.Equal(error.Message, session.LastError);
+        }
+
+        [Fact]
+        public void CreateCameraReturnsNullWhenTheLicenceIsRefused()
+        {
+            var session = Session("Gate PTZ");
+
+            Assert.Null(new VxSDKProcessor().CreateCamera(session));
+            Assert.Null(session.LastError);
+        }
+
+        [Fact]
+        public void LivePlayShowsThePlayerPaneAndFollowsTheClock()
+        {
+            var camera = Start();
+
+            Assert.True(camera.Run("PlayLive"));
+
+            Assert.Contains(camera.LivePlayer.VideoPane, camera.VideoPanel.Controls.Cast<Control>());
+            var limit = DateTime.UtcNow.AddSeconds(10);
+            while (camera.LivePlayer.TimeStamp == DateTime.MinValue && DateTime.UtcNow < limit)
+            {
+                Thread.Sleep(20);
+            }
+            Assert.InRange(camera.LivePlayer.TimeStamp.ToUniversalTime(), DateTime.UtcNow.AddSeconds(-5), DateTime.UtcNow);
+        }
+
+        [Fact]
+        public void StoredPlayStartsAtTheTimeAndItsTimestampMovesOn()
+        {
+            var camera = Start();
+            var from = ClipStart.AddMinutes(10);
+
+            Assert.True(camera.Run("PlayStored", from));
+
+            var time = WaitForTimestamp(camera, t => t > from);
+            Assert.InRange(time, from.AddTicks(1), from.AddSeconds(5));
+        }
+
+        [Fact]
+        public void SpeedChangesMoveTheStoredTimeFasterBackwardsOrNotAtAll()
+        {
+            var camera = Start();
+            var from = ClipStart.AddMinutes(20);
+            Assert.True(camera.Run("PlayStored", from));
+
+            Assert.True(camera.Run("SetPlaySpeed", VmsPlaySpeed.Forward_x16));
+            var fast = WaitForTimestamp(camera, t => t > from.AddSeconds(3));
+            Assert.InRange(fast, from.AddSeconds(3), from.AddSeconds(60));
+
+            Assert.True(camera.Run("SetPlaySpeed", VmsPlaySpeed.Pause));
+            Thread.Sleep(250);
+            var paused = camera.StoredVideoTimestampUTC();
+            Thread.Sleep(300);
+            Assert.Equal(paused, camera.StoredVideoTimestampUTC());
+
+            Assert.True(camera.Run("SetPlaySpeed", VmsPlaySpeed.Reverse));
+            Assert.True(WaitForTimestamp(camera, t => t < paused) < paused);
+        }
+
+        [Fact]
+        public void PanTiltZoomSendsInvertedTiltAndTheZoomDirection()
+        {
+            var camera = Start();
+            var ptz = camera.GetCamera().DataSources[0].PTZController;
+
+            Assert.True(camera.Run("PanTiltZoom", new PTZSpeed(20, -30)));
+            Assert.Equal(new object[] { 20, 30, PtzController.ZoomDirections.Zoom_Stop }, new object[] { ptz.PanSpeed, ptz.TiltSpeed, ptz.ZoomDirection });
+
+            Assert.True(camera.Run("PanTiltZoom", new PTZSpeed(-5)));
+            Assert.Equal(new object[] { -5, 5, PtzController.ZoomDirections.Zoom_Out }, new object[] { ptz.PanSpeed, ptz.TiltSpeed, ptz.ZoomDirection });
+
+            Assert.True(camera.Run("PanTiltZoom", new PTZSpeed(7)));
+            Assert.Equal(PtzController.ZoomDirections.Zoom_In, ptz.ZoomDirection);
+        }
+
+        [Fact]
+        public void PresetsAreListedAndGoneTo()
+        {
+            var camera = Start();
+            var ptz = camera.GetCamera().DataSources[0].PTZController;
+            var args = new object[] { null };
+
+            Assert.True(camera.Run("GetPresets", args));
+            Assert.Equal(new[] { "Gate", "Road" }, (string[])args[0]);
+
+            Assert.True(camera.Run("GotoPreset", "Road"));
+            Assert.Equal("Road", ptz.CurrentPreset.Name);
+            Assert.False(camera.Run("GotoPreset", "Roof"));
+        }
+
+        [Fact]
+        public void PatternButtonShowsThePatternsAndRunsTheChosenOne()
+        {
+            var camera = Start();
+            var ptz = camera.GetCamera().DataSources[0].PTZController;
+
+            Assert.True(camera.Run("CustomAction", "PatternsAction", new object[] { "PatternsAction" }));
+
+            var form = VxPluginUi.WaitForForm<PatternForm>();
+            var list = VxPluginUi.Find<ListBox>(form, "patternList");
+            Assert.Equal(new[] { "Fence sweep" }, VxPluginUi.OnUi(form, () => list.Items.Cast<string>().ToArray()));
+            VxPluginUi.OnUi(form, VxPluginUi.Find<Button>(form, "runButton").PerformClick);
+            Assert.Equal("Fence sweep", ptz.RunningPattern.Name);
+        }
+
+        [Fact]
+        public void ExportButtonWritesTheRecordedRangeToAFile()
+        {
+            var camera = Start();
+            var file = Path.Combine(_folder, "export.mjpg");
+
+            Assert.True(camera.Run("CustomAction", "ExportAction", new object[] { "ExportAction" }));
+
+            var form = VxPluginUi.WaitForForm<ExportManagerForm>();
+            var status = VxPluginUi.Find<Label>(form, "statusLabel");
+            VxPluginUi.OnUi(form, () =>
+            {
+                VxPluginUi.Find<DateTimePicker>(form, "startPicker").Value = ClipStart.AddSeconds(-4).ToLocalTime();
+                VxPluginUi.Find<DateTimePicker>(form, "endPicker").Value = ClipStart.AddSeconds(6).ToLocalTime();
+                VxPluginUi.Find<TextBox>(form, "fileBox").Text = file;
+                VxPluginUi.Find<Button>(form, "exportButton").PerformClick();
+            });
+            VxPluginUi.WaitUntil(() => VxPluginUi.OnUi(form, () => status.Text).StartsWith("Export", StringComparison.Ordinal)
+                                       && VxPluginUi.OnUi(form, () => status.Text) != "Exporting...");
+
+            Assert.Equal("Exported to " + file, VxPluginUi.OnUi(form, () => status.Text));
+            Assert.Equal(6, VxPluginUi.JpegCount(File.ReadAllBytes(file)));
+        }
+
+        [Fact]
+        public void SnapshotsAreSavedOneFilePerImage()
+        {
+            var camera = Start();
+            var temp = Path.GetTempPath();
+            var liveBefore = Directory.GetFiles(temp, "Live-*.jpg");
+            camera.SessionInfo.PlayMode = VideoPlayMode.Live;
+            Assert.True(camera.Run("PlayLive"));
+
+            Assert.True(camera.Run("Snapshot"));
+            VxPluginUi.DismissSnapshotDialogs(1);
+
+            var live = Directory.GetFiles(temp, "Live-*.jpg").Except(liveBefore).ToArray();
+            Assert.Single(live);
+            Assert.Equal(1, VxPluginUi.JpegCount(File.ReadAllBytes(live[0])));
+            File.Delete(live[0]);
+
+            var from = ClipStart.AddMinutes(30);
+            foreach (var old in Directory.GetFiles(temp, "Recorded-2023-03-10T06*.jpg"))
+            {
+                File.Delete(old);
+            }
+            camera.SessionInfo.PlayMode = VideoPlayMode.Stored;
+            Assert.True(camera.Run("PlayStored", from));
+            Assert.True(camera.Run("SetPlaySpeed", VmsPlaySpeed.Pause));
+            WaitForTimestamp(camera, t => t >= from);
+
+            Assert.True(camera.Run("Snapshot"));
+            VxPluginUi.DismissSnapshotDialogs(3);
+
+            var recorded = Directory.GetFiles(temp, "Recorded-2023-03-10T06*.jpg");
+            Assert.Equal(3, recorded.Length);
+            Assert.All(recorded, f => Assert.Equal(1, VxPluginUi.JpegCount(File.ReadAllBytes(f))));
+            foreach (var f in recorded)
+            {
+                File.Delete(f);
+            }
+        }
+    }
+
+    /// <summary>
+    /// A VxCamera driven as the library drives it (its internal action calls, run by its worker
+    /// thread), with read access to what it shows.
+    /// </summary>
+    internal sealed class VxPluginCamera : VxCamera
+    {
+        private readonly BlockingCollection<bool> _results = new BlockingCollection<bool>();
+
+        public VxPluginCamera(SessionInfo sessionInfo, VXSystem system) : base(sessionInfo, system)
+        {
+            OnActionCompleted = (id, command, parameter, result, resultInt) =>
+            {
+                if (command == Command.CMD_ACT)
+                {
+                    _results.Add(result);
+                }
+            };
+        }
+
+        public ILivePlayer LivePlayer => _livePlayer;
+
+        public Control VideoPanel => _videoPanel;
+
+        /// <summary>Calls one of CameraBase's internal members.</summary>
+        public bool Call(string method, params object[] args)
+        {
+            var info = typeof(CameraBase).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
+            var result = info.Invoke(this, args);
+            return result == null || (bool)result;
+        }
+
+        /// <summary>Queues the action and returns its result once the worker has run it.</summary>
+        public bool Run(string method, params object[] args)
+        {
+            var info = typeof(CameraBase).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic);
+            Assert.True((bool)info.Invoke(this, args));
+            bool result;
+            Assert.True(_results.TryTake(out result, 15000), method + " did not complete");
+            return result;
+        }
+
+        public void Stop()
+        {
+            Call("Stop");
+        }
+    }
+
+    /// <summary>Reaching forms that the plug-in opens on the library's SDK thread.</summary>
+    internal static class VxPluginUi
+    {
+        public static T[] OpenForms<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().ToArray();
+        }
+
+        public static T WaitForForm<T>() where T : Form
+        {
+            T form = null;
+            WaitUntil(() => (form = OpenForms<T>().FirstOrDefault()) != null);
+            return form;
+        }
+
+        public static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        public static void OnUi(Control control, Action action)
+        {
+            control.Invoke(action);
+        }
+
+        public static TResult OnUi<TResult>(Control control, Func<TResult> func)
+        {
+            return (TResult)control.Invoke(func);
+        }
+
+        public static void WaitUntil(Func<bool> condition)
+        {
+            var limit = DateTime.UtcNow.AddSeconds(15);
+            while (!condition())
+            {
+                Assert.True(DateTime.UtcNow < limit, "timed out");
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Answers "No" to the given number of "View Snapshot" message boxes.</summary>
+        public static void DismissSnapshotDialogs(int count)
+        {
+            for (var i = 0; i < count; i++)
+            {
+                Form box = null;
+                WaitUntil(() => (box = OpenForms<Form>().FirstOrDefault(f => f.Text == "View Snapshot")) != null);
+                OnUi(box, () =>
+                {
+                    box.DialogResult = DialogResult.No;
+                    box.Close();
+                });
+                WaitUntil(() => !OpenForms<Form>().Contains(box));
+            }
+        }
+
+        /// <summary>Number of JPEG images (start-of-image markers followed by a JFIF/EXIF segment).</summary>
+        public static int JpegCount(byte[] data)
+        {
+            var count = 0;
+            for (var i = 0; i + 3 < data.Length; i++)
+            {
+                if (data[i] == 0xFF && data[i + 1] == 0xD8 && data[i + 2] == 0xFF && (data[i + 3] & 0xF0) == 0xE0)
+                {
+                    count++;
+                }
+            }
+            return count;
+        }
+    }
+}
