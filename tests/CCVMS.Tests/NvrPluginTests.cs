@@ -41,8 +41,9 @@ namespace CCVMS.Tests
 
         public void Dispose()
         {
+            // Bounded, so one stuck camera fails its own test only.
             foreach (NvrPluginCamera camera in _cameras)
-                camera.Camera.Stop();
+                System.Threading.Tasks.Task.Run(() => camera.Camera.Stop()).Wait(10000);
             if (_form != null)
                 DALRONEXThreadingHelper.SDKDispatch(_form.Dispose);
             _nvr.Dispose();
