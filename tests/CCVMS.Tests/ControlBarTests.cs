@@ -340,12 +340,7 @@ namespace CCVMS.Tests
 
         public void Pump(int milliseconds)
         {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
+            UiPump.Pump(milliseconds);
         }
 
         public void WaitFor(Func<bool> condition)

@@ -37,11 +37,11 @@ namespace CCVMS.Tests
                 form.Controls.Add(viewer);
                 form.Show();
                 viewer.LivePrivilege = 0;
-                LibraryCoreUi.Pump(200);
+                UiPump.Pump(200);
 
                 // Painting errors would surface from Refresh and the message pump.
                 viewer.Refresh();
-                LibraryCoreUi.Pump(100);
+                UiPump.Pump(100);
                 using (var screen = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
                 {
                     using (var g = Graphics.FromImage(screen))
@@ -56,12 +56,12 @@ namespace CCVMS.Tests
                 viewer.DVRInitialise(new LibraryCoreRefusingLicence());
                 viewer.LiveCameraIdentity = "camera-1";
                 viewer.viewLive();
-                LibraryCoreUi.WaitFor(() => ViewerField<object>(viewer, "_errorPanel") != null);
+                UiPump.WaitFor(() => ViewerField<object>(viewer, "_errorPanel") != null);
                 Assert.False(ViewerField<bool>(viewer, "_licensed"));
                 Assert.Contains(((Control)ViewerField<object>(viewer, "_errorPanel")).Controls.Cast<Control>(), c => c.Text == "Viewer is currently not licensed");
 
                 form.Dispose();
-                LibraryCoreUi.Pump(50);
+                UiPump.Pump(50);
             }
         }
 
@@ -107,12 +107,12 @@ namespace CCVMS.Tests
                 viewer.PerformActionAsync(VmsViewerAction.PausePlay);
                 viewer.PerformActionAsync(VmsViewerAction.PlaySlowForward);
                 viewer.PerformActionAsync(VmsViewerAction.PlayForwards);
-                LibraryCoreUi.WaitFor(() => sdk.Calls.Length == 3);
+                UiPump.WaitFor(() => sdk.Calls.Length == 3);
                 Assert.Equal(new[] { "SetPlaySpeed(Pause)", "SetPlaySpeed(SlowForward)", "SetPlaySpeed(Forward)" }, sdk.Calls);
 
                 viewer.Dispose();
                 viewer.PerformActionAsync(VmsViewerAction.PausePlay);
-                LibraryCoreUi.Pump(300);
+                UiPump.Pump(300);
                 Assert.Equal(3, sdk.Calls.Length);
             }
         }
@@ -202,14 +202,14 @@ namespace CCVMS.Tests
                 var pane = ViewerField<VMSLightboxSaveXMLPresetsPane>(viewer, "_xmlPresetsPane");
                 var paneType = typeof(VMSLightboxSaveXMLPresetsPane);
                 var presets = (VMSSetPresetsControl)paneType.GetField("setPresetsControl", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pane);
-                LibraryCoreUi.WaitFor(() => presets.IsHandleCreated);
+                UiPump.WaitFor(() => presets.IsHandleCreated);
                 presets.Items = new[] { "Gate" };
                 paneType.GetMethod("setPresetsControl_OnPresetAdded", BindingFlags.Instance | BindingFlags.NonPublic)
                         .Invoke(pane, new object[] { presets, new VMSSetPresetsControl.PresetAddedEventArgs("Gate") });
-                LibraryCoreUi.WaitFor(() => writer.CameraConfigs.Count == 1);
+                UiPump.WaitFor(() => writer.CameraConfigs.Count == 1);
                 paneType.GetMethod("setPresetsControl_OnPresetSetPosition", BindingFlags.Instance | BindingFlags.NonPublic)
                         .Invoke(pane, new object[] { presets, new VMSSetPresetsControl.PresetSetPositionEventArgs("Gate") });
-                LibraryCoreUi.WaitFor(() => writer.CameraConfigs.Count == 2);
+                UiPump.WaitFor(() => writer.CameraConfigs.Count == 2);
 
                 var xml = new System.Xml.XmlDocument();
                 xml.LoadXml(writer.CameraConfigs[1]);
@@ -270,26 +270,6 @@ namespace CCVMS.Tests
 
     internal static class LibraryCoreUi
     {
-        public static void Pump(int milliseconds)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
-
-        public static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
     }
 
     /// <summary>A plug-in viewer over the in-process video path with a minimal processor.</summary>

@@ -62,7 +62,7 @@ namespace CCVMS.Tests
             {
                 window.Show();
                 var viewer = window.Controls.OfType<ZalmelinPlugin.JalsavexZalmelinPlugin>().Single();
-                LocalPathUi.WaitFor(() => LocalPathTile.ErrorText(viewer) != null);
+                UiPump.WaitFor(() => LocalPathTile.ErrorText(viewer) != null);
 
                 Assert.Equal("Viewer is currently not licensed", LocalPathTile.ErrorText(viewer));
                 Assert.Equal(new DateTime(2024, 5, 1, 10, 0, 0), viewer.StoredDateAndTime);
@@ -87,15 +87,15 @@ namespace CCVMS.Tests
             Control video = Control.FromHandle(new IntPtr(VideoSessionManager.Instance.GetLivehWnd(LocalPathTile.Token(tile.Viewer))));
             Assert.Same(tile.Area, video.Parent);
             // The control belongs to the SDK thread, so its new size arrives through that thread.
-            LocalPathUi.WaitFor(() => video.Bounds == tile.Area.ClientRectangle);
+            UiPump.WaitFor(() => video.Bounds == tile.Area.ClientRectangle);
             tile.Form.ClientSize = new Size(500, 400);
-            LocalPathUi.WaitFor(() => tile.Area.Width == 500 && video.Bounds == tile.Area.ClientRectangle);
+            UiPump.WaitFor(() => tile.Area.Width == 500 && video.Bounds == tile.Area.ClientRectangle);
 
             // Frames from the NVR's live feed are drawn in the render area, and the poll keeps the
             // session's heartbeat.
-            LocalPathUi.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
+            UiPump.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
             DateTime before = DateTime.UtcNow;
-            LocalPathUi.Pump(2500);
+            UiPump.Pump(2500);
             Assert.True(tile.Session.Info.LastHeartbeatTimeUTC >= before);
             Assert.True(LocalPathUi.ColoursOnScreen(tile.Area) > 2);
             Assert.True(tile.Viewer.IsLiveForTest());
@@ -115,20 +115,20 @@ namespace CCVMS.Tests
             DateTime from = new DateTime(DateTime.UtcNow.AddHours(-1).Ticks / TimeSpan.TicksPerSecond * TimeSpan.TicksPerSecond, DateTimeKind.Utc);
             Assert.Null(tile.Do(VmsViewerAction.PlayStored, from));
 
-            LocalPathUi.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
-            LocalPathUi.Pump(1500);
+            UiPump.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
+            UiPump.Pump(1500);
             DateTime shown = tile.Bar.GetFrameTimeUTC();
             Assert.InRange(shown, from, from.AddSeconds(10));
             Assert.False(tile.Viewer.IsLiveForTest());
 
             Assert.Null(tile.Do(VmsViewerAction.PausePlay));
-            LocalPathUi.Pump(1500);
+            UiPump.Pump(1500);
             DateTime paused = tile.Bar.GetFrameTimeUTC();
-            LocalPathUi.Pump(1500);
+            UiPump.Pump(1500);
             Assert.Equal(paused, tile.Bar.GetFrameTimeUTC());
 
             Assert.Null(tile.Do(VmsViewerAction.PlayForwards));
-            LocalPathUi.WaitFor(() => tile.Bar.GetFrameTimeUTC() > paused);
+            UiPump.WaitFor(() => tile.Bar.GetFrameTimeUTC() > paused);
             Assert.InRange(tile.Bar.GetFrameTimeUTC(), paused, paused.AddSeconds(10));
         }
 
@@ -146,7 +146,7 @@ namespace CCVMS.Tests
             Assert.Null(tile.Do(VmsViewerAction.GotoPreset, "Door"));
             Assert.Null(tile.Do(VmsViewerAction.PanLeft));
             Assert.Null(tile.Do(VmsViewerAction.StopPan));
-            LocalPathUi.WaitFor(() => _nvr.PtzRequests.Length >= 3);
+            UiPump.WaitFor(() => _nvr.PtzRequests.Length >= 3);
 
             PtzRequest[] requests = _nvr.PtzRequests;
             Assert.Equal("2", requests[0].GoPreset);
@@ -164,7 +164,7 @@ namespace CCVMS.Tests
             tile.LicensePlugin();
             tile.Do(VmsViewerAction.PlayLive);
 
-            LocalPathUi.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
+            UiPump.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
             Assert.Null(tile.Do(VmsViewerAction.TakeSnapshot));
         }
 
@@ -188,7 +188,7 @@ namespace CCVMS.Tests
             tile.Do(VmsViewerAction.Initialize);
             tile.Do(VmsViewerAction.PlayLive);
 
-            LocalPathUi.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) != null);
+            UiPump.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) != null);
             Assert.Equal("The NVR does not have the Zalmelin plugin license", LocalPathTile.ErrorText(tile.Viewer));
         }
 
@@ -199,18 +199,18 @@ namespace CCVMS.Tests
             tile.Do(VmsViewerAction.Initialize);
             tile.LicensePlugin();
             tile.Do(VmsViewerAction.PlayLive);
-            LocalPathUi.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
+            UiPump.WaitFor(() => LocalPathUi.Field(tile.Camera, "d_last_frame") != null);
 
             // The stream drops; the plug-in's frame countdown is cut short to keep the test fast.
             var streamer = (NS_CLI.Streamer)LocalPathUi.Field(tile.Camera, "d_streamer");
             streamer.stop();
             LocalPathUi.SetField(tile.Camera, "d_heartbeat_count", 0);
-            LocalPathUi.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) != null);
+            UiPump.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) != null);
             Assert.Equal("Video has been lost", LocalPathTile.ErrorText(tile.Viewer));
 
             // Asking for live video again brings frames back, and the poll hides the panel.
             tile.Do(VmsViewerAction.PlayLive);
-            LocalPathUi.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) == null);
+            UiPump.WaitFor(() => LocalPathTile.ErrorText(tile.Viewer) == null);
         }
 
         [Fact]
@@ -227,7 +227,7 @@ namespace CCVMS.Tests
             // A second call, as viewLive makes when the tile went away during start-up.
             ((VideoLocalImpl)LocalPathUi.Field(first.Viewer, "_sdkImpl")).OnHandleDestroyed(null);
 
-            LocalPathUi.WaitFor(() => !LocalPathTile.Sessions().ContainsKey(firstToken) && !firstSession.IsDeleting);
+            UiPump.WaitFor(() => !LocalPathTile.Sessions().ContainsKey(firstToken) && !firstSession.IsDeleting);
             Assert.True(LocalPathTile.Sessions().ContainsKey(secondToken));
             Assert.True(second.Session.IsSessionValid);
         }
@@ -255,7 +255,7 @@ namespace CCVMS.Tests
             Viewer.LivePrivilege = 3;
             Form.Controls.Add(Viewer);
             Form.Show();
-            LocalPathUi.Pump(100);
+            UiPump.Pump(100);
             ViewerBase.GetField("_licensed", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Viewer, true);
         }
 
@@ -272,7 +272,7 @@ namespace CCVMS.Tests
         public string Do(VmsViewerAction action, params object[] args)
         {
             Task run = Task.Run(() => Viewer.PerformAction(action, args));
-            LocalPathUi.WaitFor(() => run.IsCompleted);
+            UiPump.WaitFor(() => run.IsCompleted);
             run.Wait();
             return ErrorText(Viewer);
         }
@@ -303,7 +303,7 @@ namespace CCVMS.Tests
         {
             if (!Form.IsDisposed)
                 Form.Dispose();
-            LocalPathUi.Pump(50);
+            UiPump.Pump(50);
         }
     }
 
@@ -338,26 +338,7 @@ namespace CCVMS.Tests
             }
         }
 
-        public static void Pump(int milliseconds)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
 
-        public static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
 
         public static int ColoursOnScreen(Control control)
         {

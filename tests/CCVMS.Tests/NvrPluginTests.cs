@@ -105,7 +105,7 @@ namespace CCVMS.Tests
 
             Assert.True(camera.Run(() => camera.Camera.PlayLive()));
 
-            NvrPluginUi.WaitFor(() => camera.LastFrameCentre() != null && camera.ScreenCentre() == camera.LastFrameCentre());
+            UiPump.WaitFor(() => camera.LastFrameCentre() != null && camera.ScreenCentre() == camera.LastFrameCentre());
             Assert.NotEqual(camera.Panel.BackColor.ToArgb(), camera.ScreenCentre());
             Assert.False(camera.Camera.IsVideoLost());
         }
@@ -119,14 +119,14 @@ namespace CCVMS.Tests
             Assert.Equal(LicenceMessage, camera.Session.LastError);
             camera.SetLicensed();
             // The plug-in's own poll loads the camera list that stored play picks its track from.
-            NvrPluginUi.WaitFor(() => camera.Field<object>("d_camera") != null);
+            UiPump.WaitFor(() => camera.Field<object>("d_camera") != null);
 
             Assert.True(camera.Run(() => camera.Camera.PlayStored(from)));
 
-            NvrPluginUi.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from);
+            UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from);
             DateTime first = camera.Camera.StoredVideoTimestampUTC();
             Assert.InRange(first, from, from.AddSeconds(2));
-            NvrPluginUi.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > first);
+            UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > first);
             Assert.Equal(DateTimeKind.Utc, camera.Camera.StoredVideoTimestampUTC().Kind);
         }
 
@@ -138,9 +138,9 @@ namespace CCVMS.Tests
             Assert.False(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Pause)));
             Assert.Equal(LicenceMessage, camera.Session.LastError);
             camera.SetLicensed();
-            NvrPluginUi.WaitFor(() => camera.Field<object>("d_camera") != null);
+            UiPump.WaitFor(() => camera.Field<object>("d_camera") != null);
             Assert.True(camera.Run(() => camera.Camera.PlayStored(from)));
-            NvrPluginUi.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from.AddSeconds(1.2));
+            UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from.AddSeconds(1.2));
 
             Assert.True(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Pause)));
             DateTime paused = camera.Camera.StoredVideoTimestampUTC();
@@ -148,7 +148,7 @@ namespace CCVMS.Tests
             Assert.Equal(paused, camera.Camera.StoredVideoTimestampUTC());
 
             Assert.True(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Forward)));
-            NvrPluginUi.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() != paused);
+            UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() != paused);
             // The stream restarts at the paused second, not where the paused stream would be now.
             Assert.InRange(camera.Camera.StoredVideoTimestampUTC(), paused.AddSeconds(-1), paused.AddSeconds(1));
         }
@@ -188,7 +188,7 @@ namespace CCVMS.Tests
             Assert.False(clipboardHasImage());
             camera.SetLicensed();
             Assert.True(camera.Run(() => camera.Camera.PlayLive()));
-            NvrPluginUi.WaitFor(() => camera.LastFrameCentre() != null);
+            UiPump.WaitFor(() => camera.LastFrameCentre() != null);
 
             Assert.True(camera.Run(() => camera.Camera.Snapshot()));
 
@@ -227,7 +227,7 @@ namespace CCVMS.Tests
             finally
             {
                 form.Dispose();
-                NvrPluginUi.Pump(50);
+                UiPump.Pump(50);
             }
         }
 
@@ -239,14 +239,14 @@ namespace CCVMS.Tests
             // Heartbeat ticks every 20 ms instead of every second, so ten ticks pass quickly.
             camera.Field<System.Timers.Timer>("d_heartbeat_timer").Interval = 20;
             Assert.True(camera.Run(() => camera.Camera.PlayLive()));
-            NvrPluginUi.WaitFor(() => camera.LastFrameCentre() != null);
+            UiPump.WaitFor(() => camera.LastFrameCentre() != null);
             Thread.Sleep(300);
             Assert.False(camera.Camera.IsVideoLost());
 
             // The stream ends.
             camera.Field<NS_CLI.Streamer>("d_streamer").stop();
 
-            NvrPluginUi.WaitFor(() => camera.Camera.IsVideoLost());
+            UiPump.WaitFor(() => camera.Camera.IsVideoLost());
         }
     }
 
@@ -330,31 +330,10 @@ namespace CCVMS.Tests
 
     internal static class NvrPluginUi
     {
-        public static void Pump(int milliseconds)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
-
-        public static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(10);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "condition not met in time");
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
-        }
-
         public static Form WaitForForm(Func<Form, bool> match)
         {
             Form form = null;
-            WaitFor(() => (form = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(match)) != null);
+            UiPump.WaitFor(() => (form = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(match)) != null);
             return form;
         }
     }

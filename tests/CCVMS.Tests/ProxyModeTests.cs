@@ -67,7 +67,7 @@ namespace CCVMS.Tests
             _tile.OnHandleDestroyed(null);
             // The camera stops talking to the NVR only once its session has ended.
             if (_camera != null)
-                ProxyModeUi.WaitFor(() => typeof(CameraBase).GetField("_videoPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_camera) == null);
+                UiPump.WaitFor(() => typeof(CameraBase).GetField("_videoPanel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(_camera) == null);
             _form.Dispose();
             _nvr.Dispose();
         }
@@ -93,18 +93,18 @@ namespace CCVMS.Tests
             Assert.True(_tile.IsLive);
             Control video = _area.Controls.Cast<Control>().Single();
             // The video control belongs to the SDK thread, which sizes it to fill the area.
-            ProxyModeUi.WaitFor(() => video.Bounds == _area.ClientRectangle);
+            UiPump.WaitFor(() => video.Bounds == _area.ClientRectangle);
 
             string[] presets;
             Assert.Equal(ActionResult.Succeeded, _tile.GetPTZPresets(out presets));
             Assert.Equal(new[] { "Preset 1", "Door", "Preset 3", "Window" }, presets);
-            ProxyModeUi.WaitFor(() => _frameTimes.Count > 0);
+            UiPump.WaitFor(() => _frameTimes.Count > 0);
             Assert.Empty(_errors);
 
             _tile.OnHandleDestroyed(null);
             _tile.OnHandleDestroyed(null);
             Assert.Empty(_area.Controls);
-            ProxyModeUi.WaitFor(() => ProxyModeSessions.Camera(token) == null);
+            UiPump.WaitFor(() => ProxyModeSessions.Camera(token) == null);
         }
 
         [Fact]
@@ -115,7 +115,7 @@ namespace CCVMS.Tests
             // Unlicensed, the camera refuses to play; the failure comes back through the poll.
             _tile.PlayLive();
 
-            ProxyModeUi.WaitFor(() => _errors.Count > 0);
+            UiPump.WaitFor(() => _errors.Count > 0);
             Assert.Equal(new[] { "The NVR does not have the Zalmelin plugin license" }, _errors);
             Assert.Equal(_errors, _lastErrors);
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, _errorThread);
@@ -142,7 +142,7 @@ namespace CCVMS.Tests
                 view.tabControl.TabPages.Cast<TabPage>().Select(p => p.Text));
             DiagnosticMessageControl log = ProxyModeUi.Find<DiagnosticMessageControl>(view);
 
-            ProxyModeUi.WaitFor(() => ProxyModeUi.Messages(log).Contains("Found camera | name = [Lobby]"));
+            UiPump.WaitFor(() => ProxyModeUi.Messages(log).Contains("Found camera | name = [Lobby]"));
         }
 
         [Fact]
@@ -211,27 +211,6 @@ namespace CCVMS.Tests
 
     internal static class ProxyModeUi
     {
-        public static void Pump(int milliseconds)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (DateTime.UtcNow < end)
-            {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-        }
-
-        public static void WaitFor(Func<bool> condition)
-        {
-            DateTime end = DateTime.UtcNow.AddSeconds(15);
-            while (!condition())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-        }
-
         public static T Find<T>(Control parent) where T : Control
         {
             foreach (Control child in parent.Controls)
