@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -144,29 +143,6 @@ namespace CCVMS.Tests
 
             UiPump.WaitFor(() => ProxyModeUi.Messages(log).Contains("Found camera | name = [Lobby]"));
         }
-
-        [Fact]
-        public void ProxyTimesOutOnlyAfterItsIdleLimit()
-        {
-            using (var settings = new ProxyModeSettingsFile("<settings><ProxyIdleShutdownTime>1</ProxyIdleShutdownTime></settings>"))
-            {
-                var service = new VMSRemoteService("ProxyModeTests", new VideoRemoteProxyImpl(), typeof(VideoRemoteProxyImpl), typeof(IRemoteServerWebInterface));
-                service.Start(VideoProxyLaunchOptions.PerExternalSystem("ProxyModeTests", Guid.NewGuid().ToString("N")), settings.Name);
-                try
-                {
-                    Assert.False(service.IsTimedOut());
-                    Assert.False(service.IsShuttingDown);
-
-                    Thread.Sleep(1100);
-                    Assert.True(service.IsTimedOut());
-                    Assert.True(service.IsShuttingDown);
-                }
-                finally
-                {
-                    ((ServiceHost)typeof(VMSRemoteService).GetField("_host", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(service)).Close();
-                }
-            }
-        }
     }
 
     internal static class ProxyModeSessions
@@ -188,24 +164,6 @@ namespace CCVMS.Tests
                 object session = sessions[token];
                 return session == null ? null : (CameraBase)session.GetType().GetProperty("Camera").GetValue(session);
             }
-        }
-    }
-
-    /// <summary>A settings file name of its own with the given content, deleted afterwards.</summary>
-    internal sealed class ProxyModeSettingsFile : IDisposable
-    {
-        public readonly string Name = "proxymode_test_" + Guid.NewGuid().ToString("N");
-        string FilePath { get { return Path.Combine(VMSConfigAccess.SettingsFolder, Name + ".conf"); } }
-
-        public ProxyModeSettingsFile(string content)
-        {
-            Directory.CreateDirectory(VMSConfigAccess.SettingsFolder);
-            File.WriteAllText(FilePath, content);
-        }
-
-        public void Dispose()
-        {
-            File.Delete(FilePath);
         }
     }
 

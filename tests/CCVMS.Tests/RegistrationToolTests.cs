@@ -69,6 +69,9 @@ namespace CCVMS.Tests
             Assert.Contains(@"CCVMSVxSDKIntegration\bin\x86\Release\CCVMSVxSDKIntegration.dll", output);
             Assert.Contains(@"CCVMSVxSDKIntegration\bin\x86\Debug\CCVMSVxSDKIntegration.dll", debugOutput);
             Assert.DoesNotContain("Skipped registering", output);
+            // 001's build is found and loaded there; Mono's RegistrationServices then reports itself
+            // as not implemented, which the tool's own catch prints.
+            Assert.Matches("registered succesfully!|The method or operation is not implemented.", output);
         }
 
         [Fact]

@@ -43,6 +43,7 @@ namespace CCVMS.Tests
         private static readonly DateTime ClipStart = new DateTime(2023, 3, 10, 6, 0, 0, DateTimeKind.Utc);
         private readonly string _folder;
         private VxPluginCamera _camera;
+        private readonly Control _previousAwaitTarget;
 
         public VxPluginTests()
         {
@@ -53,17 +54,29 @@ namespace CCVMS.Tests
             Environment.SetEnvironmentVariable(VXSystem.SystemFileVariable, Path.Combine(_folder, "system.xml"));
             // As the host starts the library: camera actions run on the SDK (UI) thread.
             typeof(CameraBase).GetProperty("RunInSdkThread", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, true);
+            _previousAwaitTarget = VxPluginUi.RouteAwaitsToSdkThread();
         }
 
         public void Dispose()
         {
-            _camera?.Stop();
-            foreach (var form in VxPluginUi.OpenForms<Form>().Where(f => f is PatternForm || f is ExportManagerForm))
+            try
             {
-                VxPluginUi.OnUi(form, form.Close);
+                // Whatever the test left open on the SDK thread (a modal box there would hold
+                // every later dispatch in its nested loop) is closed before the camera stops.
+                VxPluginUi.CloseAll();
+                if (_camera != null)
+                {
+                    var stop = new Thread(_camera.Stop) { IsBackground = true };
+                    stop.Start();
+                    Assert.True(stop.Join(30000), "camera did not stop");
+                }
             }
-            Environment.SetEnvironmentVariable(VXSystem.SystemFileVariable, null);
-            Directory.Delete(_folder, true);
+            finally
+            {
+                VxPluginUi.RestoreAwaitTarget(_previousAwaitTarget);
+                Environment.SetEnvironmentVariable(VXSystem.SystemFileVariable, null);
+                Directory.Delete(_folder, true);
+            }
         }
 
         private static SessionInfo Session(string camera, string password = "secret")
@@ -233,8 +246,8 @@ namespace CCVMS.Tests
                 VxPluginUi.Find<TextBox>(form, "fileBox").Text = file;
                 VxPluginUi.Find<Button>(form, "exportButton").PerformClick();
             });
-            VxPluginUi.WaitUntil(() => VxPluginUi.OnUi(form, () => status.Text).StartsWith("Export", StringComparison.Ordinal)
-                                       && VxPluginUi.OnUi(form, () => status.Text) != "Exporting...");
+            VxPluginUi.WaitUntil(() => VxPluginUi.OnUi(form, () => status.Text) is string text
+                                       && text.StartsWith("Export", StringComparison.Ordinal) && text != "Exporting...");
 
             Assert.Equal("Exported to " + file, VxPluginUi.OnUi(form, () => status.Text));
             Assert.Equal(6, VxPluginUi.JpegCount(File.ReadAllBytes(file)));
@@ -327,43 +340,174 @@ namespace CCVMS.Tests
         }
     }
 
-    /// <summary>Reaching forms that the plug-in opens on the library's SDK thread.</summary>
+    /// <summary>
+    /// Reaching forms that the plug-in opens on the library's SDK thread. Mono lists a form in
+    /// Application.OpenForms only once the X server has activated it, which depends on focus and
+    /// on the other threads' windows, so forms are also taken from the messages each UI thread's
+    /// loop runs (a shown form is painted at least once). Forms are touched only on their own
+    /// thread, and every wait is bounded.
+    /// </summary>
     internal static class VxPluginUi
     {
+        private const int Timeout = 20000;
+        private static readonly ConcurrentDictionary<Form, bool> Seen = new ConcurrentDictionary<Form, bool>();
+        private static readonly ConcurrentDictionary<Form, bool> Dismissed = new ConcurrentDictionary<Form, bool>();
+        private static readonly ConcurrentDictionary<Form, bool> OtherThreads = new ConcurrentDictionary<Form, bool>();
+
+        /// <summary>
+        /// Mono's WindowsFormsSynchronizationContext posts every continuation, from any UI thread,
+        /// to one control made by whichever thread first touched it (often the test thread of an
+        /// earlier class, which no longer pumps), so the plug-in's awaits on the SDK thread
+        /// (snapshot boxes, export status) could never resume. As on .NET, where the context is
+        /// per thread, they are sent back to the SDK thread while these tests run.
+        /// </summary>
+        private static readonly FieldInfo InvokeControl = typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic);
+        private static readonly Lazy<Control> SdkInvokeControl = new Lazy<Control>(() =>
+        {
+            Control control = null;
+            DALRONEXThreadingHelper.SDKDispatch(() =>
+            {
+                control = new Control();
+                control.CreateControl();
+            });
+            return control;
+        });
+
+        public static Control RouteAwaitsToSdkThread()
+        {
+            if (InvokeControl == null)
+            {
+                return null;
+            }
+            var previous = (Control)InvokeControl.GetValue(null);
+            InvokeControl.SetValue(null, SdkInvokeControl.Value);
+            return previous;
+        }
+
+        public static void RestoreAwaitTarget(Control previous)
+        {
+            if (previous != null)
+            {
+                InvokeControl.SetValue(null, previous);
+            }
+        }
+
+        static VxPluginUi()
+        {
+            Application.AddMessageFilter(new FormRecorder());
+        }
+
+        /// <summary>Notes the form of each message's window, on the thread that owns it.</summary>
+        private sealed class FormRecorder : IMessageFilter
+        {
+            public bool PreFilterMessage(ref Message m)
+            {
+                try
+                {
+                    var form = DALRONEXThreadingHelper.IsInSDKThread ? Control.FromHandle(m.HWnd)?.FindForm() : null;
+                    if (form != null && !form.IsDisposed && form.Visible)
+                    {
+                        Seen[form] = true;
+                    }
+                }
+                catch (Exception)
+                {
+                    // Recording never disturbs the loop.
+                }
+                return false;
+            }
+        }
+
+        /// <summary>Undisposed forms of the type that belong to the SDK thread.</summary>
         public static T[] OpenForms<T>() where T : Form
         {
-            return Application.OpenForms.OfType<T>().ToArray();
+            Form[] listed;
+            lock (Application.OpenForms)
+            {
+                listed = Application.OpenForms.Cast<Form>().ToArray();
+            }
+            var sdk = DALRONEXThreadingHelper.SDKForm;
+            foreach (var form in listed.Where(f => !Seen.ContainsKey(f) && !OtherThreads.ContainsKey(f) && !f.IsDisposed))
+            {
+                if (sdk != null && OnUi(sdk, () => !form.InvokeRequired))
+                {
+                    Seen[form] = true;
+                }
+                else
+                {
+                    OtherThreads[form] = true;
+                }
+            }
+            foreach (var form in Seen.Keys.Where(f => f.IsDisposed).ToArray())
+            {
+                bool ignored;
+                Seen.TryRemove(form, out ignored);
+            }
+            return Seen.Keys.OfType<T>().Where(f => !f.IsDisposed).ToArray();
         }
 
         public static T WaitForForm<T>() where T : Form
         {
             T form = null;
-            WaitUntil(() => (form = OpenForms<T>().FirstOrDefault()) != null);
+            WaitUntil(() => (form = OpenForms<T>().FirstOrDefault(f => IsShown(f))) != null);
             return form;
         }
 
         public static T Find<T>(Form form, string name) where T : Control
         {
-            return (T)form.Controls.Find(name, true).Single();
+            Func<T> find = () => (T)form.Controls.Find(name, true).Single();
+            return form.InvokeRequired ? OnUi(form, find) : find();
         }
 
         public static void OnUi(Control control, Action action)
         {
-            control.Invoke(action);
+            OnUi(control, () =>
+            {
+                action();
+                return true;
+            });
         }
 
+        /// <summary>Runs the function on the control's thread, failing rather than waiting forever.</summary>
         public static TResult OnUi<TResult>(Control control, Func<TResult> func)
         {
-            return (TResult)control.Invoke(func);
+            var call = control.BeginInvoke(func);
+            Assert.True(call.AsyncWaitHandle.WaitOne(Timeout), "UI thread did not answer");
+            return (TResult)control.EndInvoke(call);
         }
 
         public static void WaitUntil(Func<bool> condition)
         {
-            var limit = DateTime.UtcNow.AddSeconds(15);
+            var limit = DateTime.UtcNow.AddMilliseconds(Timeout);
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < limit, "timed out");
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>Whether the form is still up; a form whose window is gone counts as closed.</summary>
+        private static bool IsShown(Form form)
+        {
+            try
+            {
+                return !form.IsDisposed && form.IsHandleCreated && OnUi(form, () => !form.IsDisposed && form.Visible);
+            }
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+            {
+                return false;
+            }
+        }
+
+        private static bool IsSnapshotBox(Form form)
+        {
+            try
+            {
+                return !Dismissed.ContainsKey(form) && IsShown(form) && OnUi(form, () => form.Text) == "View Snapshot";
+            }
+            catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+            {
+                return false;
             }
         }
 
@@ -373,13 +517,37 @@ namespace CCVMS.Tests
             for (var i = 0; i < count; i++)
             {
                 Form box = null;
-                WaitUntil(() => (box = OpenForms<Form>().FirstOrDefault(f => f.Text == "View Snapshot")) != null);
-                OnUi(box, () =>
+                WaitUntil(() => (box = OpenForms<Form>().FirstOrDefault(IsSnapshotBox)) != null);
+                Dismissed[box] = true;
+                Answer(box);
+                WaitUntil(() => !IsShown(box));
+            }
+        }
+
+        private static void Answer(Form box)
+        {
+            OnUi(box, () =>
+            {
+                box.DialogResult = DialogResult.No;
+                box.Close();
+            });
+        }
+
+        /// <summary>Closes every form the plug-in's actions left shown, each on its own thread.</summary>
+        public static void CloseAll()
+        {
+            foreach (var form in OpenForms<Form>().Where(f => f is PatternForm || f is ExportManagerForm || IsSnapshotBox(f)))
+            {
+                try
                 {
-                    box.DialogResult = DialogResult.No;
-                    box.Close();
-                });
-                WaitUntil(() => !OpenForms<Form>().Contains(box));
+                    Dismissed[form] = true;
+                    Answer(form);
+                    WaitUntil(() => !IsShown(form));
+                }
+                catch (Exception ex) when (ex is ObjectDisposedException || ex is InvalidOperationException)
+                {
+                    // Already gone.
+                }
             }
         }
 
