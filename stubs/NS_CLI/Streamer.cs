@@ -1,6 +1,7 @@
 // Stand-in for NS_CLI.Streamer of the native RTSP client library. No RTSP server stands behind
 // it: from the moment it is made it produces frames on its own background thread, each a fresh
-// picture drawn from the stream URI and the frame time, until stop() is called or the streamer
+// picture drawn from the stream URI and the frame time (a shade per stream, a bar moving with the
+// time, a green mark for live and an orange one for recorded), until stop() is called or the streamer
 // is dropped. A URI with from=YYYYMMDDTHHMMSS is a recorded stream starting at that (recorder
 // local) time; any other is live, timed at now.
 using System;
@@ -129,17 +130,17 @@ namespace NS_CLI
 
             private Image Draw(DateTime time)
             {
+                // Shapes only: libgdiplus's text drawing is not safe on more than one thread, and
+                // the viewers draw text on theirs.
                 Bitmap bitmap = new Bitmap(Width, Height, PixelFormat.Format24bppRgb);
                 using (Graphics g = Graphics.FromImage(bitmap))
-                using (Font font = new Font(FontFamily.GenericSansSerif, 14))
                 {
                     g.Clear(d_background);
                     // A bar sweeps across once every ten seconds, so movement shows.
                     int x = (int)(time.TimeOfDay.TotalMilliseconds % 10000 * Width / 10000);
                     g.FillRectangle(Brushes.LightGray, x, Height - 40, 24, 24);
-                    g.DrawString(d_from.HasValue ? "RECORDED" : "LIVE", font, Brushes.White, 16, 16);
-                    g.DrawString(d_path, font, Brushes.White, 16, 48);
-                    g.DrawString(time.ToString("yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture), font, Brushes.White, 16, 80);
+                    // Green marks a live stream, orange a recorded one.
+                    g.FillRectangle(d_from.HasValue ? Brushes.Orange : Brushes.LimeGreen, 16, 16, 32, 32);
                 }
                 return bitmap;
             }

@@ -120,17 +120,17 @@ namespace NvrStandIn
             if (Log != null)
                 Log.WriteLine("{0:HH:mm:ss.fff} {1} {2} -> {3}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, status);
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            context.Response.StatusCode = status;
-            context.Response.ContentType = "application/json; charset=utf-8";
-            context.Response.ContentLength64 = bytes.Length;
             try
             {
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.ContentLength64 = bytes.Length;
                 context.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 context.Response.Close();
             }
             catch (Exception)
             {
-                // The client went away.
+                // The client went away, or the server was stopped meanwhile.
             }
         }
 

@@ -1,7 +1,7 @@
 // Stand-in for the VMS vendor's SDK (VxSdkNet): the VMS's HTTP media endpoints, served on
 // 127.0.0.1 (a free port) by this process. Requests must carry the system's credentials in the
-// X-Serenity-User / X-Serenity-Password headers (base64). Pictures are generated JPEGs showing
-// the source's name and the picture's time:
+// X-Serenity-User / X-Serenity-Password headers (base64). Pictures are generated JPEGs in a
+// shade per source with a bar placed by the picture's time:
 //   datasources/{id}/snapshot                         live JPEG
 //   datasources/{id}/clips/{n}/snapshot?start=        multipart/mixed, up to 3 JPEGs one second
 //                                                     apart from start within clip n, each part
@@ -188,17 +188,18 @@ namespace VxSdkNet
             Send(response, "multipart/mixed; boundary=" + boundary, body.ToArray());
         }
 
-        /// <summary>A 320x240 JPEG showing the source's name and the picture's UTC time.</summary>
+        /// <summary>
+        /// A 320x240 JPEG in the source's shade with a bar placed by the picture's second. Shapes
+        /// only: libgdiplus's text drawing is not safe on more than one thread.
+        /// </summary>
         private static byte[] Picture(DataSource source, DateTime timeUtc)
         {
             using (var bitmap = new Bitmap(320, 240))
             using (var graphics = Graphics.FromImage(bitmap))
-            using (var font = new Font(FontFamily.GenericSansSerif, 12f))
             using (var stream = new MemoryStream())
             {
                 graphics.Clear(Color.FromArgb(255, 40, 60, (source.Name.Length * 37) % 200 + 40));
-                graphics.DrawString(source.Name, font, Brushes.White, 10, 10);
-                graphics.DrawString(timeUtc.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + " UTC", font, Brushes.White, 10, 210);
+                graphics.FillRectangle(Brushes.White, 10 + timeUtc.Second * 5, 200, 10, 30);
                 bitmap.Save(stream, ImageFormat.Jpeg);
                 return stream.ToArray();
             }

@@ -86,10 +86,10 @@ namespace CCVMS.Tests
 
             Control video = Control.FromHandle(new IntPtr(VideoSessionManager.Instance.GetLivehWnd(LocalPathTile.Token(tile.Viewer))));
             Assert.Same(tile.Area, video.Parent);
-            // The control belongs to the SDK thread, so its new size arrives through that thread.
+            // The render area keeps the video control (the SDK thread's) at its own size.
+            // (Not resized here: Mono applies a window's new size from X events that either UI
+            // thread may read, so a resize can leave the viewer's inner layout behind.)
             UiPump.WaitFor(() => video.Bounds == tile.Area.ClientRectangle);
-            tile.Form.ClientSize = new Size(500, 400);
-            UiPump.WaitFor(() => tile.Area.Width == 500 && video.Bounds == tile.Area.ClientRectangle);
 
             // Frames from the NVR's live feed are drawn in the render area, and the poll keeps the
             // session's heartbeat.

@@ -143,6 +143,8 @@ namespace CCVMS.Tests
             UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from.AddSeconds(1.2));
 
             Assert.True(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Pause)));
+            // A frame that was being drawn when the pause came may still land.
+            Thread.Sleep(200);
             DateTime paused = camera.Camera.StoredVideoTimestampUTC();
             Thread.Sleep(1500);
             Assert.Equal(paused, camera.Camera.StoredVideoTimestampUTC());

@@ -91,7 +91,7 @@ namespace CCVMS.Tests
             Assert.Equal(ActionResult.Succeeded, _tile.PlayLive());
             Assert.True(_tile.IsLive);
             Control video = _area.Controls.Cast<Control>().Single();
-            // The video control belongs to the SDK thread, which sizes it to fill the area.
+            // The render area keeps the video control (the SDK thread's) at its own size.
             UiPump.WaitFor(() => video.Bounds == _area.ClientRectangle);
 
             string[] presets;

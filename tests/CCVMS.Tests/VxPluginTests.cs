@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using CCVMSVxSDKIntegration;
 using VxSdkNet;
@@ -262,8 +263,10 @@ namespace CCVMS.Tests
             camera.SessionInfo.PlayMode = VideoPlayMode.Live;
             Assert.True(camera.Run("PlayLive"));
 
-            Assert.True(camera.Run("Snapshot"));
+            // The dialog may come up before the action is done, so it is answered meanwhile.
+            var snapshot = Task.Run(() => camera.Run("Snapshot"));
             VxPluginUi.DismissSnapshotDialogs(1);
+            Assert.True(snapshot.Result);
 
             var live = Directory.GetFiles(temp, "Live-*.jpg").Except(liveBefore).ToArray();
             Assert.Single(live);
@@ -280,8 +283,10 @@ namespace CCVMS.Tests
             Assert.True(camera.Run("SetPlaySpeed", VmsPlaySpeed.Pause));
             WaitForTimestamp(camera, t => t >= from);
 
-            Assert.True(camera.Run("Snapshot"));
+            // The dialog may come up before the action is done, so it is answered meanwhile.
+            snapshot = Task.Run(() => camera.Run("Snapshot"));
             VxPluginUi.DismissSnapshotDialogs(3);
+            Assert.True(snapshot.Result);
 
             var recorded = Directory.GetFiles(temp, "Recorded-2023-03-10T06*.jpg");
             Assert.Equal(3, recorded.Length);

@@ -322,6 +322,9 @@ namespace Zalmelin.Security.CCVMS.Remoting
             }
 
             Control video = Control.FromHandle(new IntPtr(hwnd));
+            // As VideoLocalImpl: the render area sizes it, so its layout stays on its own thread.
+            if (video != null)
+                video.Invoke((MethodInvoker)(() => video.AutoSize = false));
             RunOnUIThread(area, () =>
             {
                 if (video == null)
@@ -344,9 +347,9 @@ namespace Zalmelin.Security.CCVMS.Remoting
                 NativeMethods.MoveWindow(new IntPtr(hwnd), 0, 0, area.ClientSize.Width, area.ClientSize.Height, true);
             else if (video.Parent == area)
             {
-                // The control belongs to the SDK thread, so it is sized there.
-                Rectangle bounds = area.ClientRectangle;
-                video.BeginInvoke((MethodInvoker)(() => video.Bounds = bounds));
+                // Sized on the render area's thread: sized on its own, it would suspend and lay
+                // out the render area from there.
+                video.Bounds = area.ClientRectangle;
             }
         }
 

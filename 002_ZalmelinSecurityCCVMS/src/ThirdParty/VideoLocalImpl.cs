@@ -272,6 +272,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                 return;
             }
 
+            // Sized by the render area from here on: an auto-sized control would also lay out
+            // the render area, on the SDK thread, whenever its own size changes there.
+            video.Invoke((MethodInvoker)(() => video.AutoSize = false));
             RunOnUIThread(area, () =>
             {
                 if (video.Parent != area)

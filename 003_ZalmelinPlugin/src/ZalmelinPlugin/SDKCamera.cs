@@ -522,7 +522,7 @@ namespace ZalmelinPlugin
             int i = 100;
             // Waits up to about 100 ms for a running draw to finish before the base class tears
             // down the panel.
-            while (Interlocked.CompareExchange(ref d_sync_point, -1, 0) != 1 && --i > 0)
+            while (Interlocked.CompareExchange(ref d_sync_point, -1, 0) != 0 && --i > 0)
                 System.Threading.Thread.Sleep(1);
 
             return base.OnCameraDestroy();
