@@ -13,7 +13,7 @@ namespace CCVMS.Tests
             DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
             while (DateTime.UtcNow < end)
             {
-                Application.DoEvents();
+                DoEvents();
                 Thread.Sleep(5);
             }
         }
@@ -24,8 +24,24 @@ namespace CCVMS.Tests
             while (!condition())
             {
                 Assert.True(DateTime.UtcNow < end, "timed out");
-                Application.DoEvents();
+                DoEvents();
                 Thread.Sleep(5);
+            }
+        }
+
+        /// <summary>
+        /// Mono's WinForms adds a window's exposed area on whichever UI thread reads the X event,
+        /// while the window's own thread may be painting it; the reader then fails inside
+        /// Hwnd.AddInvalidArea. That race of the runtime's is not the code under test.
+        /// </summary>
+        private static void DoEvents()
+        {
+            try
+            {
+                Application.DoEvents();
+            }
+            catch (Exception e) when (e.StackTrace != null && e.StackTrace.Contains("System.Windows.Forms.Hwnd.AddInvalidArea"))
+            {
             }
         }
     }
