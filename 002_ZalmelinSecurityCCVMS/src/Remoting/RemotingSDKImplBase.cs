@@ -1,5 +1,4 @@
 using System;
-using System.Drawing;
 using System.ServiceModel;
 using System.Threading;
 using System.Windows.Forms;
