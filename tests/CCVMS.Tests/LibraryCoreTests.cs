@@ -20,7 +20,7 @@ namespace CCVMS.Tests
 {
     /// <summary>
     /// The viewer library's own rules: a plug-in viewer starting up, speed stepping, the action
-    /// queue, the settings file, the logger and enum descriptions.
+    /// queue, the settings file and its panes, the logger and enum descriptions.
     /// </summary>
     public class LibraryCoreTests
     {
@@ -220,6 +220,70 @@ namespace CCVMS.Tests
         }
 
         [Fact]
+        public void SettingsPaneSavesAChosenVerbosityEventModeAndNewLogFolder()
+        {
+            string logFolder = Path.Combine(Path.GetTempPath(), "librarycore_logs_" + Guid.NewGuid().ToString("N"));
+            using (var settings = new LibraryCoreSettingsFile())
+            using (var viewer = LibraryCoreViewer.Create(new LibraryCoreSdk(VmsPlaySpeed.Forward), settings.Name))
+            using (var form = new Form { ClientSize = new Size(640, 480) })
+            {
+                viewer.Dock = DockStyle.Fill;
+                form.Controls.Add(viewer);
+                form.Show();
+                SetLicensed(viewer);
+                viewer.PerformAction(VmsViewerAction.Initialize);
+                viewer.PerformAction(VmsViewerAction.ShowSettingsLightbox);
+                var pane = ViewerField<VMSLightboxSettingsPane>(viewer, "_settingsPane");
+                UiPump.WaitFor(() => pane.Parent != null);
+
+                // A user's pick in each drop-down list, and a folder that does not exist yet.
+                PaneField<ComboBox>(pane, "cmbVerbosity").SelectedItem = "Trace";
+                PaneField<ComboBox>(pane, "cmbEvMode").SelectedItem = "Pause";
+                PaneField<TextBox>(pane, "txtLogPath").Text = logFolder;
+                try
+                {
+                    ClickCommandButton(pane);
+
+                    Assert.Equal("Trace", VMSConfigAccess.ReadSettingFromConfigFile(settings.Name, VMSConfigAccess.LOG_VERBOSITY_NODE, ""));
+                    Assert.Equal("Pause", VMSConfigAccess.ReadSettingFromConfigFile(settings.Name, VMSConfigAccess.DEFAULT_EVENT_NODE, ""));
+                    Assert.Equal(logFolder, VMSConfigAccess.ReadSettingFromConfigFile(settings.Name, VMSConfigAccess.LOG_PATH_NODE, ""));
+                }
+                finally
+                {
+                    if (Directory.Exists(logFolder))
+                        Directory.Delete(logFolder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void CustomSettingPaneShowsItsTitleAndSavesTheChosenOptionUnderTheSettingName()
+        {
+            using (var settings = new LibraryCoreSettingsFile())
+            using (var viewer = LibraryCoreViewer.Create(new LibraryCoreSdk(VmsPlaySpeed.Forward), settings.Name))
+            using (var form = new Form { ClientSize = new Size(640, 480) })
+            {
+                viewer.Dock = DockStyle.Fill;
+                form.Controls.Add(viewer);
+                form.Show();
+                SetLicensed(viewer);
+                viewer.LiveCameraIdentity = "camera-1";
+                viewer.PerformAction(VmsViewerAction.Initialize);
+                ViewerField<ManualResetEvent>(viewer, "_initializeComplete").Set();
+
+                viewer.PerformAction(VmsViewerAction.ShowCustomSettingLightbox, "Door model", true, "DoorModel");
+                var lightbox = ViewerField<Control>(viewer, "_lightbox");
+                var pane = (LightboxPaneBase)lightbox.GetType().GetField("_pane", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lightbox);
+                UiPump.WaitFor(() => pane.Parent != null);
+                Assert.Equal("Door model", pane.TitleText);
+                PaneField<ListBox>(pane, "listModels").SelectedItem = "Double door";
+                ClickCommandButton(pane);
+
+                UiPump.WaitFor(() => VMSConfigAccess.ReadPerCameraCustomSetting(settings.Name, "DoorModel", "camera-1") == "Double door");
+            }
+        }
+
+        [Fact]
         public void PresetsAreListedInNaturalOrder()
         {
             using (var pane = new VMSLightboxPresetsPane())
@@ -253,6 +317,22 @@ namespace CCVMS.Tests
         {
             return (T)ViewerBaseType.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(viewer);
         }
+
+        private static T PaneField<T>(LightboxPaneBase pane, string name)
+        {
+            return (T)pane.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(pane);
+        }
+
+        /// <summary>Clicks the shown pane's command button (Save, Select) in its lightbox.</summary>
+        private static void ClickCommandButton(LightboxPaneBase pane)
+        {
+            Control container = pane.Parent;
+            while (!(container is VMSLightboxContainer))
+                container = container.Parent;
+            var button = (Button)typeof(VMSLightboxContainer).GetField("cmdCommand", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(container);
+            Assert.True(button.Enabled);
+            button.PerformClick();
+        }
     }
 
     /// <summary>A settings file name of its own, deleted afterwards.</summary>
@@ -266,10 +346,6 @@ namespace CCVMS.Tests
             if (File.Exists(Path))
                 File.Delete(Path);
         }
-    }
-
-    internal static class LibraryCoreUi
-    {
     }
 
     /// <summary>A plug-in viewer over the in-process video path with a minimal processor.</summary>
@@ -315,6 +391,9 @@ namespace CCVMS.Tests
         [ThreadStatic] private static VmsEventPlaybackMode _eventMode;
         [ThreadStatic] private static VmsLogVerbosity _verbosity;
         [ThreadStatic] private static bool _adjustPresets;
+        // Field initialisers run before the base constructor, which reads the settings file name;
+        // the instance keeps it for actions run on the viewer's queue thread.
+        private readonly string _settingsFileName = _settingsFile;
 
         private LibraryCoreViewer(ISDKInterface sdk) : base(sdk, LicensingInfo.ThirdPartyInfo) { }
 
@@ -331,7 +410,7 @@ namespace CCVMS.Tests
         }
 
         protected override string LoggerFileName { get { return "librarycore_test_log"; } }
-        protected override string SettingsFileName { get { return _settingsFile; } }
+        protected override string SettingsFileName { get { return _settingsFileName; } }
         protected override int PreDefault { get { return _preTime; } }
         protected override VmsEventPlaybackMode EventDefault { get { return _eventMode; } }
         protected override VmsLogVerbosity LogVerbosityDefault { get { return _verbosity; } }
@@ -408,7 +487,11 @@ namespace CCVMS.Tests
             presetData = "position of " + presetName;
             return ActionResult.Succeeded;
         }
-        public ActionResult GetCustomSetting(string settingName, out string[] options) { throw new NotSupportedException(); }
+        public ActionResult GetCustomSetting(string settingName, out string[] options)
+        {
+            options = new[] { "Single door", "Double door" };
+            return ActionResult.Succeeded;
+        }
         public ActionResult CustomAction(string action, object[] args) { throw new NotSupportedException(); }
         public void OnRenderAreaResized(object sender, EventArgs e) { }
         public void OnHandleDestroyed(EventArgs e) { }

@@ -193,9 +193,14 @@ namespace CCVMS.Tests
             UiPump.WaitFor(() => camera.LastFrameCentre() != null);
 
             Assert.True(camera.Run(() => camera.Camera.Snapshot()));
+            var snapshotFrame = camera.Field<NS_CLI.Frame>("d_last_frame");
+            UiPump.WaitFor(() => camera.Field<NS_CLI.Frame>("d_last_frame") != snapshotFrame);
 
-            // Mono's clipboard tells that it holds an image but does not give images back.
+            // A newer frame has been drawn since. Mono's clipboard renders what it holds when it is
+            // read: it tells that it holds an image, and reading it must not throw, though Mono
+            // gives no image back to the process that set it.
             Assert.True(clipboardHasImage());
+            DALRONEXThreadingHelper.SDKDispatch(() => Clipboard.GetImage());
         }
 
         [Fact]

@@ -63,6 +63,13 @@ namespace Zalmelin.Security.CCVMS.Core
             public static extern int StrCmpLogicalW(string psz1, string psz2);
         }
 
+        /// <summary>
+        /// Unix access(2), for where the platform has no ACLs: 0 when the calling user may use the
+        /// path in the given mode (2 is write).
+        /// </summary>
+        [DllImport("libc", EntryPoint = "access")]
+        public static extern int Access(string path, int mode);
+
         [DllImport("user32.dll")]
         public static extern IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 

@@ -1052,7 +1052,7 @@ namespace Zalmelin.Security.CCVMS.Core
                         var settingName = (string)args[2];
                         string[] items;
                         this._sdkImpl.GetCustomSetting(title, out items);
-                        this.ShowLightbox(new VMSLightboxCustomSettingPane(settingName, items, title, isCameraSpecific));
+                        this.ShowLightbox(new VMSLightboxCustomSettingPane(title, items, settingName, isCameraSpecific));
                         result = ActionResult.Succeeded;
                         break;
 

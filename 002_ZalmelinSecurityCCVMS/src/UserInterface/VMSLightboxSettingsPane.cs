@@ -246,8 +246,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             udPreTime.ValueChanged += new EventHandler(udPreTime_ValueChanged);
             udPostTime.ValueChanged += new EventHandler(udPostTime_ValueChanged);
 			txtLogPath.TextChanged += new EventHandler(txtLogPath_TextChanged);
-            cmbVerbosity.TextChanged += new EventHandler(cmbVerbosity_TextChanged);
-            cmbEvMode.TextChanged += new EventHandler(cmbEvMode_TextChanged);
+            cmbVerbosity.SelectedIndexChanged += new EventHandler(cmbVerbosity_TextChanged);
+            cmbEvMode.SelectedIndexChanged += new EventHandler(cmbEvMode_TextChanged);
             ptzTrackbar.ValueChanged += new EventHandler(ptzTrackbar_ValueChanged);
 		}
 
@@ -637,6 +637,11 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 // A matching deny overrides any allow, whatever order the rules come in. With no
                 // matching rule at all, the result is false.
                 return (hasWriteAccess && !isDenied);
+            }
+            catch (PlatformNotSupportedException)
+            {
+                // Without ACLs (Mono on Unix), the system's own check for write access answers.
+                return NativeMethods.Access(path, 2) == 0;
             }
             catch
             {

@@ -287,7 +287,7 @@ namespace ZalmelinPlugin
             {
                 lock(mutex)
                 {
-                    System.Windows.Forms.Clipboard.SetImage(d_last_frame.image);
+                    System.Windows.Forms.Clipboard.SetImage((System.Drawing.Image)d_last_frame.image.Clone());
                 }
                 return true;
             }
@@ -426,7 +426,7 @@ namespace ZalmelinPlugin
                 {
                     LogInfo("Found camera | name = [" + dev.name + "]");
                     d_camera = dev;
-                    // Lookups stop only once the camera is found.
+                    // Lookups stop once the camera is found, or when the camera is destroyed.
                     d_camera_info_timer.Stop();
                     break;
                 }
@@ -512,6 +512,9 @@ namespace ZalmelinPlugin
                 d_video_output_timer.Stop();
                 d_video_output_timer.Dispose();
             }
+
+            d_camera_info_timer.Stop();
+            d_camera_info_timer.Dispose();
 
             d_heartbeat_timer.Stop();
             d_heartbeat_timer.Dispose();
