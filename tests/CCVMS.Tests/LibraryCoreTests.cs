@@ -42,14 +42,18 @@ namespace CCVMS.Tests
                 // Painting errors would surface from Refresh and the message pump.
                 viewer.Refresh();
                 UiPump.Pump(100);
-                using (var screen = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+                // The control bar is painted along the bottom, in colours other than the video area's
+                // (a loaded X server can map the first window late: the screen is read until then).
+                UiPump.WaitFor(() =>
                 {
-                    using (var g = Graphics.FromImage(screen))
-                        g.CopyFromScreen(form.PointToScreen(Point.Empty), Point.Empty, screen.Size);
-                    // The control bar is painted along the bottom, in colours other than the video area's.
-                    int videoColour = screen.GetPixel(320, 100).ToArgb();
-                    Assert.Contains(Enumerable.Range(0, screen.Width), x => screen.GetPixel(x, screen.Height - 40).ToArgb() != videoColour);
-                }
+                    using (var screen = new Bitmap(form.ClientSize.Width, form.ClientSize.Height))
+                    {
+                        using (var g = Graphics.FromImage(screen))
+                            g.CopyFromScreen(form.PointToScreen(Point.Empty), Point.Empty, screen.Size);
+                        int videoColour = screen.GetPixel(320, 100).ToArgb();
+                        return Enumerable.Range(0, screen.Width).Any(x => screen.GetPixel(x, screen.Height - 40).ToArgb() != videoColour);
+                    }
+                });
 
                 // The host hands over its licence object and starts live view: the refusing
                 // licence leaves the viewer showing why it does not play.
