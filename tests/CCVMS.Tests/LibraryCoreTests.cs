@@ -283,7 +283,13 @@ namespace CCVMS.Tests
                 PaneField<ListBox>(pane, "listModels").SelectedItem = "Double door";
                 ClickCommandButton(pane);
 
-                UiPump.WaitFor(() => VMSConfigAccess.ReadPerCameraCustomSetting(settings.Name, "DoorModel", "camera-1") == "Double door");
+                // The save runs on the viewer's action queue. The file is read once a task queued
+                // after it has run, as a read while the save writes the file makes the save fail.
+                var queue = ViewerField<object>(viewer, "_bgThreadQueue");
+                var saved = new ManualResetEvent(false);
+                queue.GetType().GetMethod("QueueTask").Invoke(queue, new object[] { (Action)(() => saved.Set()) });
+                UiPump.WaitFor(() => saved.WaitOne(0));
+                Assert.Equal("Double door", VMSConfigAccess.ReadPerCameraCustomSetting(settings.Name, "DoorModel", "camera-1"));
             }
         }
 
