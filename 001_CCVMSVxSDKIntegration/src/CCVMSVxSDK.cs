@@ -78,8 +78,10 @@ namespace CCVMSVxSDKIntegration
             // Prepending means this folder wins over any other copy on PATH; an empty result still
             // yields a leading ";" entry.
             var newProcessPath = $"{gstreamerPath};{processPath}";
-            // Changes PATH for this process only, and each construction prepends again.
-            System.Environment.SetEnvironmentVariable("PATH", newProcessPath);
+            // Changes PATH for this process only; a later construction finds the folder already
+            // first and leaves PATH as it is.
+            if (processPath == null || !processPath.StartsWith(gstreamerPath + ";"))
+                System.Environment.SetEnvironmentVariable("PATH", newProcessPath);
         }
 
         private string GetGStreamerPath()

@@ -92,8 +92,22 @@ namespace CCVMSVxSDKIntegration
             get;
         }
 
+        /// <summary>
+        /// Stops and lets go of the media control and its timestamp events, and releases the pane
+        /// with its window.
+        /// </summary>
         public void Dispose()
         {
+            if (_mediaControl != null)
+            {
+                _mediaControl.TimestampEvent -= TimestampEvent;
+                _mediaControl.Stop();
+                _mediaControl = null;
+            }
+            if (VideoPane != null)
+            {
+                VideoPane.Dispose();
+            }
         }
 
         public void Play(int speed)

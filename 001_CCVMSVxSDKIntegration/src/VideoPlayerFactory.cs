@@ -15,6 +15,7 @@ namespace CCVMSVxSDKIntegration
             if (!player.Initialize())
             {
                 Trace.WriteLine("VideoPlayerFactory.CreateLiveVideoControl failed to Initialize");
+                player.Dispose();
                 return null;
             }
 
@@ -31,6 +32,7 @@ namespace CCVMSVxSDKIntegration
             if (!player.Initialize())
             {
                 Trace.WriteLine("VideoPlayerFactory.CreateStoredVideoControl failed to Initialize");
+                player.Dispose();
                 return null;
             }
 

@@ -153,6 +153,14 @@ namespace CCVMSVxSDKIntegration
                 _storedPlayer = null;
             }
 
+            if (_livePlayer != null)
+            {
+                _videoPanel.Controls.Clear();
+                _livePlayer.Stop();
+                _livePlayer.Dispose();
+                _livePlayer = null;
+            }
+
             _livePlayer = VideoPlayerFactory.CreateLiveVideoControl(_dvrCamera, _protocol);
 
             if (_livePlayer == null)
@@ -235,6 +243,13 @@ namespace CCVMSVxSDKIntegration
                 }
                 else
                 {
+                    // The stored player is made anew, as only a new one takes the protocol.
+                    if (_storedPlayer != null)
+                    {
+                        _videoPanel.Controls.Clear();
+                        _storedPlayer.Dispose();
+                        _storedPlayer = null;
+                    }
                     DoPlayStored(startTime);
                 }
             }
@@ -422,21 +437,28 @@ namespace CCVMSVxSDKIntegration
         {
             try
             {
+                System.Threading.Tasks.Task<bool> snapshot = null;
                 if (SessionInfo.PlayMode == VideoPlayMode.Live)
                 {
                     Trace.WriteLine("CCVMSVxSDK: VxCamera DoSnapShot Live");
-                    SaveSnapshotLive();
+                    snapshot = SaveSnapshotLive();
                 }
                 else if (SessionInfo.PlayMode == VideoPlayMode.Stored)
                 {
                     Trace.WriteLine("CCVMSVxSDK: VxCamera DoSnapShot stored");
-                    SaveSnapshotRecorded();
+                    snapshot = SaveSnapshotRecorded();
                 }
                 else
                 {
                     Trace.WriteLine("CCVMSVxSDK: VxCamera DoSnapShot unsupported PlayMode");
                 }
-                return true;
+                // The snapshot's awaits resume on this thread, so its messages are run until it is
+                // done; its failure or exception is this action's.
+                while (snapshot != null && !snapshot.Wait(10))
+                {
+                    Application.DoEvents();
+                }
+                return snapshot == null || snapshot.Result;
             }
             catch (Exception e)
             {
@@ -451,14 +473,14 @@ namespace CCVMSVxSDKIntegration
         /// <summary>
         /// Get live snapshot
         /// </summary>
-        private async void SaveSnapshotLive()
+        private async System.Threading.Tasks.Task<bool> SaveSnapshotLive()
         {
             var snapShotUri = _livePlayer.GetSnapshotUrl(DateTime.MinValue);
 
             if (string.IsNullOrEmpty(snapShotUri))
             {
                 Trace.WriteLine("VxCamera.SaveSnapShot failed, snapShotUri is empty");
-                return;
+                return false;
             }
 
             var uri = new Uri(snapShotUri);
@@ -467,32 +489,33 @@ namespace CCVMSVxSDKIntegration
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 Trace.WriteLine(string.Format("Unable to take snapshot, server returned {0}.", response.StatusCode));
-                return;
+                return false;
             }
             
            
             string filePath = System.IO.Path.GetTempPath();
-            var currentTime = System.DateTime.Now.ToLongTimeString();
+            var currentTime = System.DateTime.Now.ToString("s");
             var data = await response.Content.ReadAsByteArrayAsync();
             string snapShotPath = filePath + "Live-" + currentTime.Replace(":", "") + ".jpg";
             Trace.WriteLine("VxCamera.GetLiveImage, writing snapShot to " + snapShotPath);
-            using (var binWriter = new System.IO.BinaryWriter(new System.IO.FileStream(snapShotPath, System.IO.FileMode.Append, System.IO.FileAccess.Write)))
+            using (var binWriter = new System.IO.BinaryWriter(new System.IO.FileStream(snapShotPath, System.IO.FileMode.Create, System.IO.FileAccess.Write)))
             {
                 binWriter.Write(data);
                 binWriter.Close();
             }
             ShowSnapshotDialog(snapShotPath);
+            return true;
         }
 
 
-        private async void SaveSnapshotRecorded()
+        private async System.Threading.Tasks.Task<bool> SaveSnapshotRecorded()
         {
             var snapShotUri = _storedPlayer.GetSnapshotUrl(_storedPlayer.TimeStamp);
 
             if (string.IsNullOrEmpty(snapShotUri))
             {
                 Trace.WriteLine("VxCamera.SaveSnapShot failed, snapShotUri is empty");
-                return;
+                return false;
             }
             List<ImageByteArray> listBytes = new List<ImageByteArray>();
 
@@ -502,7 +525,7 @@ namespace CCVMSVxSDKIntegration
             if (response.StatusCode != HttpStatusCode.OK)
             {
                 Trace.WriteLine(string.Format("Unable to take snapshot, server returned {0}.", response.StatusCode));
-                return;
+                return false;
             }
 
            var folder = await response.Content.ReadAsMultipartAsync();
@@ -523,16 +546,17 @@ namespace CCVMSVxSDKIntegration
                 if (!System.IO.Directory.Exists(filePath))
                 {
                     Trace.WriteLine("Unable to take snapshot, path no longer exists " + filePath + ".");
-                    return;
+                    return false;
                 }
 
-                using (var binWriter = new System.IO.BinaryWriter(new System.IO.FileStream(snapShotPath, System.IO.FileMode.Append, System.IO.FileAccess.Write)))
+                using (var binWriter = new System.IO.BinaryWriter(new System.IO.FileStream(snapShotPath, System.IO.FileMode.Create, System.IO.FileAccess.Write)))
                 {
                     binWriter.Write(image.Bytes);
                     binWriter.Close();
                 }
                 ShowSnapshotDialog(snapShotPath);
             }
+            return true;
         }
 
 
@@ -541,8 +565,9 @@ namespace CCVMSVxSDKIntegration
             var img = System.Drawing.Image.FromFile(filename);
             if (img != null)
             {
-                //Copy to clipboard
-                System.Windows.Forms.Clipboard.SetImage(img);
+                //Copy to clipboard; the copy keeps no hold on the file, so the image is released
+                System.Windows.Forms.Clipboard.SetImage(new System.Drawing.Bitmap(img));
+                img.Dispose();
                 System.Windows.Forms.DialogResult dr = MessageBox.Show(string.Format("Snapshot saved at: {0} and copied in clipboard.\n\n View snapshot?", filename),
                             "View Snapshot", MessageBoxButtons.YesNo);
                 if (dr == System.Windows.Forms.DialogResult.Yes)
@@ -565,8 +590,8 @@ namespace CCVMSVxSDKIntegration
                 headerRequestMessage.Headers.Add("X-Serenity-User", EncodeToBase64(username));
                 headerRequestMessage.Headers.Add("X-Serenity-Password", EncodeToBase64(password));
 
-                if (ServicePointManager.SecurityProtocol != (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12))
-                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                if (ServicePointManager.SecurityProtocol != SecurityProtocolType.Tls12)
+                    ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                 response = await client.SendAsync(headerRequestMessage);
             }

@@ -85,6 +85,7 @@ namespace CCVMSVxSDKIntegration
             {
                 Trace.WriteLine("Exception " + e.ToString());
                 MessageBox.Show(e.ToString());
+                result = ActionResult.Failed;
             }
             Trace.WriteLine("Initialize result: " + result.ToString());
             return result;

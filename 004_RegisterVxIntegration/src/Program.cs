@@ -51,14 +51,17 @@ namespace RegisterVxIntegration
                     {
                         try
                         {
-                            // OpenSubKey here returns an undisposed handle; it is only used to
-                            // test whether the key exists.
-                            if (null == Registry.LocalMachine.OpenSubKey(path))
+                            // The handles of the existence test and of the new key are closed at
+                            // once.
+                            using (RegistryKey existing = Registry.LocalMachine.OpenSubKey(path))
                             {
-                                Registry.LocalMachine.CreateSubKey(path);
+                                if (null == existing)
+                                {
+                                    Registry.LocalMachine.CreateSubKey(path).Close();
+                                }
                             }
 
-                            // Reopened writable because CreateSubKey's result is discarded; a null
+                            // Reopened writable because CreateSubKey's key is closed at once; a null
                             // here throws and is caught as a failure for this path only.
                             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(path, true))
                             {
@@ -98,8 +101,8 @@ namespace RegisterVxIntegration
 
                 // concat architecture + release to dll path
                 PROCESSOR_ARCHITECTURE = "x86";
-                // The directory is relative, so it resolves against the current working directory,
-                // not the exe folder; SetPath and the LoadFrom below each resolve it differently.
+                // The directory is relative; SetPath and the LoadFrom below both resolve it against
+                // the exe folder, whatever the working directory.
                 var integrationDir = @".\CCVMSVxSDKIntegration\bin\" + PROCESSOR_ARCHITECTURE + @"\" + dllBuildPath + @"\";
 
                 SetPath(integrationDir);
@@ -128,7 +131,7 @@ namespace RegisterVxIntegration
             string prevPath = System.Environment.GetEnvironmentVariable("PATH");
 
             // get current CCVMS VxSDK CCVMS VxSDK build folder for loading dependent dll's
-            var di = new DirectoryInfo(path);
+            var di = new DirectoryInfo(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), path));
 
             // concat 
             var newPath = di.FullName + ";" + gstreamerPath + ";" + prevPath;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using Microsoft.Win32;
 using Xunit;
 
@@ -72,6 +73,27 @@ namespace CCVMS.Tests
             // 001's build is found and loaded there; Mono's RegistrationServices then reports itself
             // as not implemented, which the tool's own catch prints.
             Assert.Matches("registered succesfully!|The method or operation is not implemented.", output);
+        }
+
+        [Fact]
+        public void TheIntegrationFolderOnPathIsTheOneBesideTheTool()
+        {
+            Type program = Assembly.LoadFrom(Path.Combine(ToolFolder(), "RegisterVxIntegration.exe")).GetType("RegisterVxIntegration.Program");
+            string previousPath = Environment.GetEnvironmentVariable("PATH");
+            string previousDirectory = Directory.GetCurrentDirectory();
+            try
+            {
+                // Started from another working directory.
+                Directory.SetCurrentDirectory(Path.GetTempPath());
+                program.GetMethod("SetPath", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { @".\CCVMSVxSDKIntegration\bin\x86\Release\" });
+
+                Assert.StartsWith(Path.GetDirectoryName(program.Assembly.Location), Environment.GetEnvironmentVariable("PATH"));
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previousDirectory);
+                Environment.SetEnvironmentVariable("PATH", previousPath);
+            }
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -85,10 +86,10 @@ namespace CCVMS.Tests
             return new SessionInfo(new DVRConfiguration("127.0.0.1", "operator", password, "VX", camera, "", "", true, 3));
         }
 
-        private VxPluginCamera Start(string cameraName = "Gate PTZ")
+        private VxPluginCamera Start(string cameraName = "Gate PTZ", string password = "secret")
         {
             var system = new VXSystem("127.0.0.1", "none");
-            _camera = new VxPluginCamera(Session(cameraName), system);
+            _camera = new VxPluginCamera(Session(cameraName, password), system);
             Assert.True(_camera.Call("Start"));
             return _camera;
         }
@@ -272,6 +273,8 @@ namespace CCVMS.Tests
             Assert.Single(live);
             Assert.Equal(1, VxPluginUi.JpegCount(File.ReadAllBytes(live[0])));
             File.Delete(live[0]);
+            // The request leaves SSL 3.0 and TLS 1.0 off for the process.
+            Assert.Equal((SecurityProtocolType)0, ServicePointManager.SecurityProtocol & (SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls));
 
             var from = ClipStart.AddMinutes(30);
             foreach (var old in Directory.GetFiles(temp, "Recorded-2023-03-10T06*.jpg"))
@@ -296,6 +299,72 @@ namespace CCVMS.Tests
                 File.Delete(f);
             }
         }
+
+        [Fact]
+        public void SnapshotsThatCannotBeTakenFail()
+        {
+            // The camera has no RTSP source, so there is no live player to take one from.
+            var camera = Start("Dock");
+            camera.SessionInfo.PlayMode = VideoPlayMode.Live;
+            Assert.False(camera.Run("PlayLive"));
+            Assert.False(camera.Call("Snapshot"));
+            camera.Stop();
+
+            // The VMS refuses the password.
+            camera = Start(password: "wrong");
+            camera.SessionInfo.PlayMode = VideoPlayMode.Live;
+            Assert.True(camera.Run("PlayLive"));
+            Assert.False(camera.Call("Snapshot"));
+        }
+
+        [Fact]
+        public void ChangingTheStreamReplacesThePlayerAndReleasesTheOldOne()
+        {
+            var camera = Start();
+            Assert.True(camera.Run("PlayStored", ClipStart.AddMinutes(40)));
+            var stored = camera.StoredPlayer;
+
+            ChooseStream(camera, "mjpegButton");
+
+            Assert.NotSame(stored, camera.StoredPlayer);
+            Assert.Equal(DataInterface.StreamProtocols.HTTP_MJPG, Protocol(camera.StoredPlayer));
+            AssertReleased(stored);
+
+            Assert.True(camera.Run("PlayLive"));
+            var live = camera.LivePlayer;
+            ChooseStream(camera, "rtspButton");
+
+            Assert.Equal(new Control[] { camera.LivePlayer.VideoPane }, camera.VideoPanel.Controls.Cast<Control>());
+            Assert.Equal(DataInterface.StreamProtocols.RTP_RTSP_UDP, Protocol(camera.LivePlayer));
+            AssertReleased(live);
+        }
+
+        private static void ChooseStream(VxPluginCamera camera, string button)
+        {
+            Assert.True(camera.Run("CustomAction", "StreamingAction", new object[] { "StreamingAction" }));
+            var form = VxPluginUi.WaitForForm<StreamSelectForm>();
+            VxPluginUi.OnUi(form, () =>
+            {
+                VxPluginUi.Find<RadioButton>(form, button).Checked = true;
+                VxPluginUi.Find<Button>(form, "okButton").PerformClick();
+            });
+        }
+
+        private static DataInterface.StreamProtocols Protocol(IVideoPlayer player)
+        {
+            var field = typeof(IVideoPlayer).Assembly.GetType("CCVMSVxSDKIntegration.PlayerBase").GetField("_currentDataInterface", BindingFlags.Instance | BindingFlags.NonPublic);
+            return ((DataInterface)field.GetValue(player)).Protocol;
+        }
+
+        /// <summary>The player's pane is gone and its video no longer plays.</summary>
+        private static void AssertReleased(IVideoPlayer player)
+        {
+            Assert.True(player.VideoPane.IsDisposed);
+            Thread.Sleep(250);
+            var time = player.TimeStamp;
+            Thread.Sleep(300);
+            Assert.Equal(time, player.TimeStamp);
+        }
     }
 
     /// <summary>
@@ -318,6 +387,8 @@ namespace CCVMS.Tests
         }
 
         public ILivePlayer LivePlayer => _livePlayer;
+
+        public IStoredPlayer StoredPlayer => _storedPlayer;
 
         public Control VideoPanel => _videoPanel;
 
