@@ -14,6 +14,7 @@ using Xunit;
 using Zalmelin.Security.CCVMS.Core;
 using Zalmelin.Security.CCVMS.Remoting;
 using Zalmelin.Security.CCVMS.ThirdParty;
+using Zalmelin.Security.CCVMS.ThirdParty.Utils;
 using Zalmelin.Security.CCVMS.UserInterface;
 
 namespace CCVMS.Tests
@@ -310,6 +311,71 @@ namespace CCVMS.Tests
             Assert.Equal("Go to preset", ActionType.GotoPreset.GetEnumDescription());
             Assert.Equal("Fast forward", VmsViewerAction.PlayFastForward.GetEnumDescription());
             Assert.Equal("Forward_x2", VmsPlaySpeed.Forward_x2.GetEnumDescription());
+        }
+
+        [Fact]
+        public void SettingValuesWithAmpersandsAndAngleBracketsAreSavedAsTextAndReadBack()
+        {
+            const string value = "Tom & Jerry <door>";
+            using (var settings = new LibraryCoreSettingsFile())
+            {
+                VMSConfigAccess.CreateDefaultConfigFileIfNotExists(settings.Name, 15, 15, "logs & more", "General", "Loop", 100, "PerWindowsSession", 0);
+                VMSConfigAccess.SaveGeneralCustomSetting(settings.Name, "DoorModel", value);
+                VMSConfigAccess.SavePerCameraCustomSetting(settings.Name, "DoorLabel", "camera 1", value);
+
+                Assert.Equal(value, VMSConfigAccess.ReadGeneralCustomSetting(settings.Name, "DoorModel"));
+                Assert.Equal(value, VMSConfigAccess.ReadSettingFromConfigFile(settings.Name, "DoorModel", ""));
+                Assert.Equal(value, VMSConfigAccess.ReadPerCameraCustomSetting(settings.Name, "DoorLabel", "camera 1"));
+                Assert.Equal("logs & more", VMSConfigAccess.ReadSettingFromConfigFile(settings.Name, VMSConfigAccess.LOG_PATH_NODE, ""));
+            }
+        }
+
+        [Fact]
+        public void DiagnosticFiltersMatchTheOccurTimeAndApplyTheTypesTheyShow()
+        {
+            var time = new DateTime(2024, 5, 1, 10, 0, 0, DateTimeKind.Utc);
+            var occur = new MessageFilter { OccurTime = time };
+            Assert.True(occur.Validate(new DiagnosticMessage(DiagnosticMessage.MessageType.Info, "at") { Time = time }));
+            Assert.False(occur.Validate(new DiagnosticMessage(DiagnosticMessage.MessageType.Info, "later") { Time = time.AddSeconds(1) }));
+
+            // The diagnostic view starts on its delete filter, whose only type is Framework.
+            using (var view = new RemoteDiagnosticControl())
+            {
+                var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+                typeof(RemoteDiagnosticControl).GetMethod("btnApplyFilter_Click", flags).Invoke(view, new object[] { null, EventArgs.Empty });
+                var log = (DiagnosticMessageControl)typeof(RemoteDiagnosticControl).GetField("_loggerControl", flags).GetValue(view);
+                Assert.Equal(new[] { DiagnosticMessage.MessageType.Framework }, log.FilterDeleteMatched.Types.ToArray());
+            }
+        }
+
+        [Fact]
+        public void DiagnosticListShowsTheMessagesItsFiltersAndCapacityKeep()
+        {
+            using (var form = new Form { ClientSize = new Size(640, 480) })
+            {
+                var log = new DiagnosticMessageControl { Dock = DockStyle.Fill, Capacity = 2 };
+                form.Controls.Add(log);
+                form.Show();
+                log.Create();
+                // The list may sort its rows, so they are compared in name order.
+                Func<string[]> rows = () => log.Items.Cast<ListViewItem>().Select(i => i.SubItems[3].Text).OrderBy(t => t).ToArray();
+                log.Append(new DiagnosticMessage(DiagnosticMessage.MessageType.Info, "one"));
+                UiPump.WaitFor(() => rows().Length == 1);
+                log.Append(new DiagnosticMessage(DiagnosticMessage.MessageType.Error, "two"));
+                UiPump.WaitFor(() => rows().Length == 2);
+
+                // A show filter applied and then cleared shows every message again.
+                log.FilterShowMatched = new MessageFilter { Types = new List<DiagnosticMessage.MessageType> { DiagnosticMessage.MessageType.Error } };
+                log.ApplyFilter();
+                Assert.Equal(new[] { "two" }, rows());
+                log.FilterShowMatched = null;
+                log.ApplyFilter();
+                Assert.Equal(new[] { "one", "two" }, rows());
+
+                // Past the capacity the oldest message goes, and its row with it.
+                log.Append(new DiagnosticMessage(DiagnosticMessage.MessageType.Info, "three"));
+                UiPump.WaitFor(() => rows().SequenceEqual(new[] { "three", "two" }));
+            }
         }
 
         private static bool IsTestLine(string line)

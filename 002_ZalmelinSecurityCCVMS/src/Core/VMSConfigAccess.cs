@@ -52,7 +52,7 @@ namespace Zalmelin.Security.CCVMS.Core {
 		}
 
 		/// <summary>
-		/// Returns the inner XML of the first node whose name matches anywhere in the file, at any
+		/// Returns the text of the first node whose name matches anywhere in the file, at any
 		/// depth, or null when the file or node is absent.
 		/// </summary>
 		private static string InternalReadSettingFromConfigFile( string settingsFileName, string nodeName ) {
@@ -68,7 +68,7 @@ namespace Zalmelin.Security.CCVMS.Core {
 				while ( reader.Read() ) {
 					// Closing tags share the name, but the opening tag is always met first.
 					if ( reader.Name == nodeName ) {
-						return reader.ReadInnerXml();
+						return reader.ReadElementContentAsString();
 					}
 				}
 			}
@@ -179,9 +179,8 @@ namespace Zalmelin.Security.CCVMS.Core {
                     xmlDoc.DocumentElement.AppendChild( preNode );
                 }
                 
-                // The value is taken as XML markup, so text containing angle brackets or
-                // ampersands is parsed, and invalid markup makes the save silently fail.
-                root.SelectSingleNode(settingName).InnerXml = value;
+                // The value is stored as text, so angle brackets and ampersands are escaped.
+                root.SelectSingleNode(settingName).InnerText = value;
                 
                 xmlDoc.Save( filename );
                    
@@ -206,7 +205,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 xmlDoc.Load(filename);
                 
                 var root = xmlDoc.SelectSingleNode("settings".ToString());
-                return root.SelectSingleNode(settingName).InnerXml;
+                return root.SelectSingleNode(settingName).InnerText;
     		} catch {
             return null;
     		}  
@@ -245,7 +244,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                     root.SelectSingleNode(settingName).AppendChild(camera);
                 }
                 
-                root.SelectSingleNode(settingName).SelectSingleNode(cameraName).InnerXml = value;
+                root.SelectSingleNode(settingName).SelectSingleNode(cameraName).InnerText = value;
                 
                 xmlDoc.Save( filename );
                   
@@ -272,7 +271,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 
                 var root = xmlDoc.SelectSingleNode("settings".ToString());
                 
-                return root.SelectSingleNode(settingName).SelectSingleNode(cameraName).InnerXml;
+                return root.SelectSingleNode(settingName).SelectSingleNode(cameraName).InnerText;
     		} catch {
             return null;
     		}  

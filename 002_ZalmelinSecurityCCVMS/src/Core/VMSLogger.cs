@@ -92,6 +92,7 @@ namespace Zalmelin.Security.CCVMS.Core
 
         private NLog.Logger _logger;
         private static bool _fileRuleAdded = false;
+        private static readonly object _fileRuleLock = new object();
         #endregion
 
         private string _identity = "Unknown";
@@ -137,22 +138,25 @@ namespace Zalmelin.Security.CCVMS.Core
 
             // The file target is added once per process, so verbosity and path are fixed by
             // whichever instance initialises first; later changes to the settings file take effect
-            // only after a restart.
-            if (!_fileRuleAdded)
+            // only after a restart. The lock keeps two first instances from adding a rule each.
+            lock (_fileRuleLock)
             {
-                // Set before the target is built, so a failure while adding the rule is not
-                // retried.
-                _fileRuleAdded = true;
-                var target = new FileTarget();
-                // The log is archived once it passes 1048576 bytes, which is 1024 × 1024, or 1
-                // MiB.
-                target.ArchiveAboveSize = 1048576; // 1Mb approx
-                target.ConcurrentWrites = false;
-                target.FileName = Path.Combine(LogFilePath, LogFileName + ".log");
-                // Call-site capture is costly, so it is added to the layout only at Debug or Trace
-                // verbosity.
-                target.Layout = "${date:format=yyyy-MM-dd HH\\:mm\\:ss\\:fff}, ${gdc:VMSProcessName}[${gdc:VMSProcessId}:${mdc:ThreadId}], ${mdc:VMSLogLevel}, [${mdc:VMSIdentity}]" + (minimumLogLevel <= LogLevel.Debug ? "(${callsite}) " : "") + "${message}";
-                AddRule(new LoggingRule("*", minimumLogLevel, target));
+                if (!_fileRuleAdded)
+                {
+                    // Set before the target is built, so a failure while adding the rule is not
+                    // retried.
+                    _fileRuleAdded = true;
+                    var target = new FileTarget();
+                    // The log is archived once it passes 1048576 bytes, which is 1024 × 1024, or 1
+                    // MiB.
+                    target.ArchiveAboveSize = 1048576; // 1Mb approx
+                    target.ConcurrentWrites = false;
+                    target.FileName = Path.Combine(LogFilePath, LogFileName + ".log");
+                    // Call-site capture is costly, so it is added to the layout only at Debug or Trace
+                    // verbosity.
+                    target.Layout = "${date:format=yyyy-MM-dd HH\\:mm\\:ss\\:fff}, ${gdc:VMSProcessName}[${gdc:VMSProcessId}:${mdc:ThreadId}], ${mdc:VMSLogLevel}, [${mdc:VMSIdentity}]" + (minimumLogLevel <= LogLevel.Debug ? "(${callsite}) " : "") + "${message}";
+                    AddRule(new LoggingRule("*", minimumLogLevel, target));
+                }
             }
 
             // Process name and id are global context values shared by every logger in the process,

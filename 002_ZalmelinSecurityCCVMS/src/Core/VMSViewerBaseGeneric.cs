@@ -657,6 +657,12 @@ namespace Zalmelin.Security.CCVMS.Core
             // viewLive and viewStored before Initialize.
             if (loginResult != ActionResult.Succeeded)
             {
+                // A fault inside the task is logged with its cause.
+                if (remoteServerTask.IsFaulted)
+                {
+                    WriteToLog(remoteServerTask.Exception.GetBaseException().Message, VmsLogType.ERROR);
+                }
+
                 if (this.Created)
                 {
                     this.Invoke((MethodInvoker)(() => { ShowErrorDialog("Failed to login to video server"); }));
@@ -1294,6 +1300,8 @@ namespace Zalmelin.Security.CCVMS.Core
 
             // Disposing the queue here stops further background actions once the window is gone.
             _bgThreadQueue?.Dispose();
+            // The key release poll goes with the window too, as it ticks against child controls.
+            _keyReleaseCheckTimer?.Dispose();
 
             if (_supportedApplication)
                 _sdkImpl.OnHandleDestroyed(e);

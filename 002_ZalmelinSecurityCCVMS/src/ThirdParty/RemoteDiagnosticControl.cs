@@ -14,8 +14,8 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         DiagnosticMessageControl _loggerControl;
 
         /// <summary>
-        /// Working set of types for the next Apply. It starts with every type and is changed only
-        /// by the Add and Remove buttons.
+        /// Working set of types for the next Apply. It starts with every type, is set to the types
+        /// LoadFilter shows, and is changed by the Add and Remove buttons.
         /// </summary>
         HashSet<DiagnosticMessage.MessageType> _messageTypes = new HashSet<DiagnosticMessage.MessageType>();
 
@@ -166,17 +166,20 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             // inside branches that need it non-null.
             ckbMessageTypes.Checked = filter == null ? false : filter.HasTypes;
             listMessageTypes.Items.Clear();
+            _messageTypes.Clear();
 
             if (ckbMessageTypes.Checked)
             {
                 filter.Types.ForEach(type =>
                 {
+                    _messageTypes.Add(type);
                     listMessageTypes.Items.Add(type);
                 });
             }else
             {
                 foreach (DiagnosticMessage.MessageType type in Enum.GetValues(typeof(DiagnosticMessage.MessageType)))
                 {
+                    _messageTypes.Add(type);
                     listMessageTypes.Items.Add(type);
                 }
             }

@@ -132,6 +132,22 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
                     {
                         // remove the first if it is in displayed messages
                         this._filtered.Remove(first);
+
+                        // and its row from the view
+                        ThreadPool.QueueUserWorkItem((obj) =>
+                        {
+                            if (this.InvokeRequired)
+                            {
+                                this.Invoke((MethodInvoker)delegate()
+                                {
+                                    RemoveOne(first);
+                                });
+                            }
+                            else
+                            {
+                                RemoveOne(first);
+                            }
+                        });
                     }
 
                     // recycle first message if reach queue's capacity
@@ -184,7 +200,22 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
             item.SubItems.Add(message.ThreadId.ToString());
             item.SubItems.Add(message.Type.ToString());
             item.SubItems.Add(message.Message);
+            item.Tag = message;
             Items.Insert(0, item);
+        }
+
+        // Remove the item of one message
+        private void RemoveOne(DiagnosticMessage message)
+        {
+            // The oldest messages are recycled, and unsorted they are at the bottom.
+            for (int i = Items.Count - 1; i >= 0; i--)
+            {
+                if (Items[i].Tag == message)
+                {
+                    Items.RemoveAt(i);
+                    break;
+                }
+            }
         }
 
 
@@ -229,6 +260,11 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
                     this._filtered = (from m in this._messages.Cast<DiagnosticMessage>()
                                       where this.FilterShowMatched.Validate(m)
                                       select m).ToList<DiagnosticMessage>();
+                }
+                else
+                {
+                    // with no show filter every message is shown
+                    this._filtered = new List<DiagnosticMessage>(this._messages);
                 }
             }  // lock
 

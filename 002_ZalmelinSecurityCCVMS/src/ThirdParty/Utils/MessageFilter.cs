@@ -106,7 +106,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
 
             if (this.OccurTime != DateTime.MinValue)
             {
-                if (message.Time.CompareTo(this.OccurTime) == 0)
+                if (message.Time.CompareTo(this.OccurTime) != 0)
                     return false;
             }
 
