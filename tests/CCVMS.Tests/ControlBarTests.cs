@@ -143,6 +143,190 @@ namespace CCVMS.Tests
     }
 
     /// <summary>
+    /// The lightbox, its container and the panes shown in it, each on a shown form of its own.
+    /// </summary>
+    public class LightboxTests
+    {
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
+        }
+
+        private static Form ShownForm(Control content)
+        {
+            var form = new Form { ClientSize = new Size(640, 480) };
+            form.Controls.Add(content);
+            form.Show();
+            return form;
+        }
+
+        [Fact]
+        public void LightboxClosedWhileItOpensStaysClosedWithoutItsPane()
+        {
+            var pane = new LightboxTestPane(true, true);
+            var parent = new Panel { Dock = DockStyle.Fill };
+            using (ShownForm(parent))
+            {
+                var lightbox = new VMSLightbox(pane, parent, (action, args) => { }, () => { });
+                parent.Controls.Add(lightbox);
+                lightbox.ShowWithAnimation();
+                lightbox.HideWithAnimation();
+                UiPump.Pump(500);
+
+                Assert.Null(pane.Parent);
+                Assert.False(lightbox.Visible);
+            }
+        }
+
+        [Fact]
+        public void ContainerGivesEachPaneItsOwnCommandButton()
+        {
+            var container = new VMSLightboxContainer(() => { }, (action, args) => { });
+            using (ShownForm(container))
+            {
+                var button = Field<Button>(container, "cmdCommand");
+                int firstClicks = 0, secondClicks = 0;
+                var first = new LightboxTestPane(true, false) { OnLightboxCommandButtonClicked = (s, e) => firstClicks++ };
+                container.LoadPane(first);
+                Assert.False(button.Enabled);
+                container.UnloadPane();
+                Assert.False(button.Visible);
+
+                container.LoadPane(new LightboxTestPane(true, true) { OnLightboxCommandButtonClicked = (s, e) => secondClicks++ });
+                Assert.True(button.Enabled);
+                button.PerformClick();
+                Assert.Equal(0, firstClicks);
+                Assert.Equal(1, secondClicks);
+            }
+        }
+
+        [Fact]
+        public void SettingsPaneSavesALogFolderWithAnAmpersandAsText()
+        {
+            string logFolder = Path.Combine(Path.GetTempPath(), "ccvms logs & video " + Guid.NewGuid().ToString("N"));
+            var container = new VMSLightboxContainer(() => { }, (action, args) => { });
+            using (var settings = new LibraryCoreSettingsFile())
+            using (ShownForm(container))
+            {
+                var pane = new VMSLightboxSettingsPane(settings.Name, 15, 15, Path.Combine(Path.GetTempPath(), "lightbox_logs"),
+                    VmsLogVerbosity.General, VmsEventPlaybackMode.Loop, 100, false);
+                container.LoadPane(pane);
+                var save = Field<Button>(container, "cmdCommand");
+                try
+                {
+                    // The first save creates the settings file, the second edits it.
+                    Field<NumericUpDown>(pane, "udPreTime").Value = 20;
+                    save.PerformClick();
+                    Assert.True(File.Exists(settings.Path));
+                    Field<TextBox>(pane, "txtLogPath").Text = logFolder;
+                    save.PerformClick();
+
+                    var xml = new System.Xml.XmlDocument();
+                    xml.Load(settings.Path);
+                    Assert.Equal(logFolder, xml.SelectSingleNode("/settings/LogPath").InnerText);
+                    Assert.Equal("20", xml.SelectSingleNode("/settings/PreTime").InnerText);
+                }
+                finally
+                {
+                    if (Directory.Exists(logFolder))
+                        Directory.Delete(logFolder, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void ClearingANewPresetsNameRemovesItAndCancelsTheEdit()
+        {
+            var control = new VMSSetPresetsControl();
+            using (ShownForm(control))
+            {
+                control.Items = new[] { "Gate", "Door" };
+                var list = Field<ListView>(control, "listPresets");
+                bool? listWritesLabel = null;
+                list.AfterLabelEdit += (s, e) => listWritesLabel = !e.CancelEdit && e.Label != null;
+                Call(control, "cmdNew_Click", control, EventArgs.Empty);
+
+                // The user clears the suggested name in the list's edit box and presses Enter.
+                var editBox = Field<TextBox>(Field<Control>(list, "item_control"), "edit_text_box");
+                editBox.Text = "";
+                ControlBarTestHost.CallProtected(editBox, "OnKeyDown", new KeyEventArgs(Keys.Return));
+                UiPump.WaitFor(() => listWritesLabel.HasValue);
+
+                Assert.False(listWritesLabel.Value);
+                Assert.Equal(new[] { "Gate", "Door" }, control.Items);
+                Assert.Equal(2, list.Items.Count);
+            }
+        }
+
+        [Fact]
+        public void PresetEditsAreSavedInTurnOnTheUiThread()
+        {
+            var saves = new List<Tuple<int, string>>();
+            var pane = new VMSLightboxSaveXMLPresetsPane("", "Test", xml => { lock (saves) saves.Add(Tuple.Create(Thread.CurrentThread.ManagedThreadId, xml)); },
+                NoPresetAdjust, new VMSLightboxPresetsPane());
+            using (ShownForm(pane))
+            {
+                var presets = Field<VMSSetPresetsControl>(pane, "setPresetsControl");
+                presets.Items = new[] { "Gate", "Door" };
+                Call(pane, "setPresetsControl_OnPresetAdded", presets, new VMSSetPresetsControl.PresetAddedEventArgs("Gate"));
+                Call(pane, "setPresetsControl_OnPresetAdded", presets, new VMSSetPresetsControl.PresetAddedEventArgs("Door"));
+                UiPump.WaitFor(() => { lock (saves) return saves.Count == 2; });
+
+                Assert.All(saves, save => Assert.Equal(Thread.CurrentThread.ManagedThreadId, save.Item1));
+                var saved = new System.Xml.XmlDocument();
+                saved.LoadXml(saves[1].Item2);
+                Assert.Equal(new[] { "Gate", "Door" }, saved.SelectNodes("/Conf/TestPresets/Preset").Cast<System.Xml.XmlElement>().Select(x => x.GetAttribute("Name")).ToArray());
+            }
+        }
+
+        [Fact]
+        public void PresetSaveThatTimesOutShowsTheErrorAndKeepsTheSavedPresets()
+        {
+            var pane = new VMSLightboxSaveXMLPresetsPane("<Conf><TestPresets><Preset Name=\"Gate\" Data=\"g\" /></TestPresets></Conf>", "Test",
+                xml => { throw new TimeoutException("The host did not answer"); }, NoPresetAdjust, new VMSLightboxPresetsPane());
+            using (ShownForm(pane))
+            {
+                var presets = Field<VMSSetPresetsControl>(pane, "setPresetsControl");
+                presets.Items = new[] { "Gate", "Door" };
+                Call(pane, "setPresetsControl_OnPresetAdded", presets, new VMSSetPresetsControl.PresetAddedEventArgs("Door"));
+                var message = Field<Label>(presets, "lblMessage");
+                UiPump.WaitFor(() => message.Text == "The host did not answer");
+
+                Assert.Equal(new[] { "Gate" }, presets.Items);
+            }
+        }
+
+        private static ActionResult NoPresetAdjust(AdjustPTZAction action, string presetName, out string presetData)
+        {
+            presetData = null;
+            return ActionResult.Failed;
+        }
+    }
+
+    /// <summary>A pane with a command button shown or not, and enabled at first or not.</summary>
+    public class LightboxTestPane : LightboxPaneBase
+    {
+        private readonly bool _showCommandButton;
+        private readonly bool _commandButtonDefaultEnabled;
+
+        public LightboxTestPane(bool showCommandButton, bool commandButtonDefaultEnabled)
+        {
+            _showCommandButton = showCommandButton;
+            _commandButtonDefaultEnabled = commandButtonDefaultEnabled;
+            RequestedSize = new Size(200, 100);
+            DefaultFocusedControl = this;
+        }
+
+        public override bool ShowCommandButton { get { return _showCommandButton; } }
+        public override bool CommandButtonDefaultEnabled { get { return _commandButtonDefaultEnabled; } }
+    }
+
+    /// <summary>
     /// A viewer over the recording SDK. Its settings file name and event mode are read by the
     /// base constructor, so they come from statics set before construction.
     /// </summary>

@@ -240,6 +240,10 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
         protected override void Dispose(bool disposing)
         {
+            // The fade timer is not in components, so it is stopped and released here.
+            if (disposing)
+                fadeTimer.Dispose();
+
             if (disposing && components != null)
                 components.Dispose();
 

@@ -125,6 +125,13 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             // animates.
             _paneContainer.UnloadPane();
 
+            // A show or hide animation still running is stopped first, so its tick can neither
+            // stop the new timer nor go on loading the pane.
+            if (_animationTimer != null)
+            {
+                _animationTimer.Enabled = false;
+            }
+
             _animationTimer = new Timer();
             _animationTimer.Tick += AnimateOutTimer_Tick;
             _animationTimer.Interval = 15;
@@ -363,8 +370,12 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                         // Alpha 128 out of 255 lays roughly half-strength black over the copy,
                         // giving the dimmed backdrop.
                         using (var g = Graphics.FromImage(parentImage))
+                        using (var brush = pen.Brush)
                         {
-                            g.FillRectangle(pen.Brush, e.ClipRectangle);
+                            // The clip rectangle is in lightbox coordinates, so it is moved onto
+                            // the sibling's image.
+                            g.TranslateTransform(-xOffset, -yOffset);
+                            g.FillRectangle(brush, e.ClipRectangle);
                         }
                     }
                     // The transform is undone after drawing so later painting uses untranslated

@@ -32,10 +32,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             pane.DisableCommandButton = () => cmdCommand.Enabled = false;
             pane.EnableCommandButton = () => cmdCommand.Enabled = true;
 
-            // This only disables the button. Otherwise the button keeps whatever enabled state it
-            // already had.
-            if (!pane.CommandButtonDefaultEnabled)
-                cmdCommand.Enabled = false;
+            // Each pane starts the button in its own default state, whatever the last pane left.
+            cmdCommand.Enabled = pane.CommandButtonDefaultEnabled;
 
             if (pane.ShowCommandButton)
             {
@@ -52,7 +50,10 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             pane.CloseLightbox = _closeLightboxCallback;
 
             if (pane.OnLightboxCommandButtonClicked != null)
-                cmdCommand.Click += pane.OnLightboxCommandButtonClicked.Invoke;
+            {
+                _commandClickHandler = pane.OnLightboxCommandButtonClicked.Invoke;
+                cmdCommand.Click += _commandClickHandler;
+            }
 
             pnlContent.Controls.Add(pane);
 
@@ -73,11 +74,14 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         /// </summary>
         public void UnloadPane()
         {
-            // Clear takes the pane out of the panel but does not dispose it.
+            // Clear takes the pane out of the panel but does not dispose it. Its command handler
+            // is taken off the button, so a later pane's click runs only that pane's action.
             pnlContent.Controls.Clear();
+            cmdCommand.Click -= _commandClickHandler;
             lblTitle.Visible = false;
             pnlContent.Visible = false;
             cmdClose.Visible = false;
+            cmdCommand.Visible = false;
         }
 
         private void cmdClose_Click(object sender, EventArgs e)
@@ -87,5 +91,6 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
         VMSDelegates.CloseLightbox _closeLightboxCallback;
         VMSDelegates.PerformActionDelegate _performActionCallback;
+        EventHandler _commandClickHandler;
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -112,7 +111,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 setPresetsControl.FlashSuccessMessage("Preset updated successfully");
             }
             else
-                setPresetsControl.FlashSuccessMessage("Preset failed to update");
+                setPresetsControl.FlashErrorMessage("Preset failed to update");
         }
 
         void setPresetsControl_OnPresetReplaced(object sender, VMSSetPresetsControl.PresetReplacedEventArgs e)
@@ -181,8 +180,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
         void SaveConfigChanges()
         {
-            // Saving runs on a thread pool thread, so every UI update below goes through Invoke.
-            ThreadPool.QueueUserWorkItem(_ => SaveConfigChangesAsync());
+            // Saving is queued to the UI thread, after the edit that asked for it. Saves then run
+            // one at a time and read and rebuild the controls on their own thread.
+            setPresetsControl.BeginInvoke(new MethodInvoker(SaveConfigChangesAsync));
         }
 
         /// <summary>
@@ -197,8 +197,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             if (xmlConfigTag == null)
                 xmlConfigTag = _xmlConfig.CreateElement(ROOT_XML_ELEMENT);
 
+            // The list is live, so it is walked from the end and a removal skips no node.
             XmlNodeList xmlPresetNodes = xmlConfigTag.ChildNodes;
-            for (int index = 0; index < xmlPresetNodes.Count; index++)
+            for (int index = xmlPresetNodes.Count - 1; index >= 0; index--)
             {
                 if (xmlPresetNodes[index].Name == _presetsXMLElement)
                     xmlConfigTag.RemoveChild(xmlPresetNodes[index]);
@@ -237,11 +238,11 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
                 setPresetsControl.Invoke(new MethodInvoker(() => setPresetsControl.FlashSuccessMessage("Presets updated successfully")));
             }
-            catch (FaultException ex)
+            catch (Exception ex) when (ex is CommunicationException || ex is TimeoutException)
             {
                 setPresetsControl.Invoke(new MethodInvoker(() => setPresetsControl.FlashErrorMessage(ex.Message)));
-                // After a fault, the last configuration known to be saved is reloaded, which
-                // discards the unsaved edits.
+                // After a fault, a communication error or a timeout, the last configuration known
+                // to be saved is reloaded, which discards the unsaved edits.
                 LoadPresetsFromXML(CameraConfiguration);
             }
         }

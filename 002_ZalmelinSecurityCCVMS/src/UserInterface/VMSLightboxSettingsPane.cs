@@ -59,6 +59,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         private System.Windows.Forms.Label lblSaveError;
         private System.Windows.Forms.Panel pnlLogBorder;
         private System.Windows.Forms.Panel pnlTxtPadder;
+        private System.Windows.Forms.ToolTip _logPathErrorToolTip;
 
         #endregion
         
@@ -276,18 +277,20 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 			if (settingValue < PRE_POST_TIME_MIN)
 			{
 				SaveChangeToConfigFile("PreTime", PRE_POST_TIME_MIN);
+				udPreTime.Value = PRE_POST_TIME_MIN;
 				return PRE_POST_TIME_MIN;
 			}
 
 			if (settingValue > PRE_POST_TIME_MAX)
 			{
                 SaveChangeToConfigFile("PreTime", PRE_POST_TIME_MAX);
+				udPreTime.Value = PRE_POST_TIME_MAX;
 				return PRE_POST_TIME_MAX;
 			}					
 
 			// This line is reached only when the value is in range. NumericUpDown.Value throws
 			// ArgumentOutOfRangeException outside Minimum..Maximum, so the clamps above must come
-			// first. When a value is clamped, the control keeps its previous value.
+			// first. When a value is clamped, the control shows the limit.
 			udPreTime.Value = settingValue;
 			return settingValue;
 		}
@@ -303,12 +306,14 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 			if (settingValue < PRE_POST_TIME_MIN)
 			{
                 SaveChangeToConfigFile("PostTime", PRE_POST_TIME_MIN);
+				udPostTime.Value = PRE_POST_TIME_MIN;
 				return PRE_POST_TIME_MIN;
 			}
 
 			if (settingValue > PRE_POST_TIME_MAX)
 			{
                 SaveChangeToConfigFile("PostTime", PRE_POST_TIME_MAX);
+				udPostTime.Value = PRE_POST_TIME_MAX;
 				return PRE_POST_TIME_MAX;
 			}			
 
@@ -329,12 +334,14 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             if (settingValue < 0)
             {
                 SaveChangeToConfigFile("PTZSpeedPercentage", 0);
+                this.ptzTrackbar.Value = 0;
                 return 0;
             }
 
             if (settingValue > 100)
             {
                 SaveChangeToConfigFile("PTZSpeedPercentage", 100);
+                this.ptzTrackbar.Value = 100;
                 return 100;
             }
 
@@ -475,9 +482,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                         // line then throws. The catch turns that into a false result and nothing
                         // is saved, because the file is written only after every edit is applied.
                         XmlNode xmlNode = xmlRoot.SelectSingleNode(keyValuePair.Key);
-                        // InnerXml parses the value as markup, so a value containing characters
-                        // such as & or < throws and the whole save returns false.
-                        xmlNode.InnerXml = keyValuePair.Value;
+                        // The value is written as text, so characters such as & or < are escaped
+                        // rather than parsed as markup.
+                        xmlNode.InnerText = keyValuePair.Value;
                     }
                 }
                 // Otherwise if the file doesn't exist, Create a new file
@@ -656,7 +663,12 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         /// </summary>
         private void ShowLogPathErrorToolTip()
         {
-            var toolTip1 = new System.Windows.Forms.ToolTip
+            // The tooltip of an earlier failed save is released before a new one is made.
+            if (_logPathErrorToolTip != null)
+            {
+                _logPathErrorToolTip.Dispose();
+            }
+            var toolTip1 = _logPathErrorToolTip = new System.Windows.Forms.ToolTip
             {
                 IsBalloon = true,
                 ToolTipIcon = System.Windows.Forms.ToolTipIcon.Error,
@@ -749,6 +761,10 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 if (components != null)
                 {
                     components.Dispose();
+                }
+                if (_logPathErrorToolTip != null)
+                {
+                    _logPathErrorToolTip.Dispose();
                 }
             }
 			base.Dispose( disposing );

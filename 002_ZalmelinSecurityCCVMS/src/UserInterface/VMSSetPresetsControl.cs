@@ -137,8 +137,10 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 {
                     // A new entry's placeholder was already added to both lists in cmdNew_Click,
                     // so an empty label removes it from both instead of leaving an unnamed item.
+                    // The edit is cancelled, so the list writes no label to the removed index.
                     _presetPositions.Remove(_editedItemsInitialName);
                     listPresets.Items.RemoveAt(e.Item);
+                    e.CancelEdit = true;
                     _editMode = PresetEditMode.None;
                 }
             }
@@ -156,8 +158,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             }
             else if (_editMode == PresetEditMode.EditingExisting)
             {
-                _presetPositions.Remove(_editedItemsInitialName);
-                _presetPositions.Add(e.Label);
+                // The new name takes the old one's place, so the order stays as displayed.
+                _presetPositions[_presetPositions.IndexOf(_editedItemsInitialName)] = e.Label;
 
                 if (OnPresetReplaced != null)
                 {
