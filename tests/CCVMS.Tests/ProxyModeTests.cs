@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using NvrStandIn;
@@ -142,6 +143,79 @@ namespace CCVMS.Tests
             DiagnosticMessageControl log = ProxyModeUi.Find<DiagnosticMessageControl>(view);
 
             UiPump.WaitFor(() => ProxyModeUi.Messages(log).Contains("Found camera | name = [Lobby]"));
+        }
+
+        [Fact]
+        public void ShuttingTheSessionManagerDownEndsItsSessions()
+        {
+            // A manager of its own, so that the process-wide one stays up for the other tests.
+            var manager = (VideoSessionManager)Activator.CreateInstance(typeof(VideoSessionManager), true);
+            var processor = new SessionEndRecorder();
+            typeof(VideoSessionManager).GetField("_sdkProcessor", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(manager, processor);
+            SessionInfo info;
+            Assert.Equal(ActionResult.Succeeded, manager.CreateSession(new DVRConfiguration("127.0.0.1", "operator", "nvr-operator", "1", "1", "", "", true, 2), out info));
+
+            manager.Dispose();
+            UiPump.WaitFor(() => processor.Ended.Contains(info.Token));
+        }
+    }
+
+    /// <summary>The camera's worker queue (SafeThread) and its requests, without a camera.</summary>
+    public class CameraWorkerQueueTests
+    {
+        [Fact]
+        public void ACameraWorkersQueueIsLeftEmptyAndOpenWhenTheWorkerEnds()
+        {
+            // The first worker ends while its queue (of two) is full; the second only looks at
+            // what is queued.
+            var release = new ManualResetEvent(false);
+            int runs = 0;
+            ActionRequest stale = null;
+            SafeThread worker = null;
+            worker = new SafeThread("test worker", () =>
+            {
+                if (Interlocked.Increment(ref runs) == 1)
+                    release.WaitOne();
+                else
+                    worker.CheckRequest(ref stale);
+            });
+            worker.QueueSize = 2;
+            Assert.True(worker.Create());
+            Assert.True(worker.CallWorker(ActionRequest.MakeAction(null, false, true)));
+            Assert.True(worker.CallWorker(ActionRequest.MakeAction(null, false, true)));
+            release.Set();
+            UiPump.WaitFor(() => !worker.ThreadExists());
+
+            // A request with no worker is refused at once.
+            Task<bool> late = Task.Run(() => worker.CallWorker(ActionRequest.MakeAction(null, false, true)));
+            Assert.True(late.Wait(5000));
+            Assert.False(late.Result);
+
+            // A new worker is not handed the requests already answered.
+            Assert.True(worker.Create());
+            UiPump.WaitFor(() => runs == 2 && !worker.ThreadExists());
+            Assert.Null(stale);
+
+            // A wait with a time limit ends at that limit when nothing completes the request.
+            ActionRequest request = ActionRequest.MakeRequest(Command.CMD_INIT);
+            Assert.True(Task.Run(() => { request.WaitForComplete(100); }).Wait(5000));
+        }
+    }
+
+    /// <summary>A processor that records the sessions it is told have ended.</summary>
+    internal sealed class SessionEndRecorder : SimpleSDKProcessor
+    {
+        public readonly List<string> Ended = new List<string>();
+
+        public override CameraBase CreateCamera(SessionInfo sessionInfo)
+        {
+            return null;
+        }
+
+        public override ActionResult OnSessionEnd(SessionInfo info)
+        {
+            Ended.Add(info.Token);
+            return ActionResult.Succeeded;
         }
     }
 

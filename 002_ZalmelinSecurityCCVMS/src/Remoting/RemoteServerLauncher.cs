@@ -14,11 +14,10 @@ namespace Zalmelin.Security.CCVMS.Remoting
 				remoteServerProcessName += ".exe";
 
 			bool firstInstance;
-			// The mutex is opened only to learn whether this caller created it; it is released at
-			// once and the proxy later takes ownership of it.
+			// The mutex is opened only to learn whether this caller created it, and is kept open
+			// until the proxy is ready, so a second caller meanwhile finds it and starts no other
+			// proxy; the proxy takes ownership of it.
 			using(var firstOpenMutex = new Mutex(false, proxyOptions.GetProxyFirstOpenMutexName(), out firstInstance))
-			{ }
-
 			// The event is created before the proxy starts, so a Set from the proxy cannot be
 			// missed.
 			using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, proxyOptions.GetProxyWaitHandleName()))
@@ -44,8 +43,6 @@ namespace Zalmelin.Security.CCVMS.Remoting
 
 			bool firstInstance;
 			using(var firstOpenMutex = new Mutex(false, proxyOptions.GetProxyFirstOpenMutexName(), out firstInstance))
-			{ }
-
 			using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, proxyOptions.GetProxyWaitHandleName()))
 			{
 				if(firstInstance)
@@ -69,13 +66,16 @@ namespace Zalmelin.Security.CCVMS.Remoting
 		{
 			// Any host whose process name is not one of these two counts as debug, so the proxy
 			// shows a console and does not exit with the client.
-			bool isDebug = Process.GetCurrentProcess().ProcessName != "CommandCentreClient_DvrHost" && Process.GetCurrentProcess().ProcessName != "CommandCentreClient";
+			bool isDebug;
+			using(Process current = Process.GetCurrentProcess())
+				isDebug = current.ProcessName != "CommandCentreClient_DvrHost" && current.ProcessName != "CommandCentreClient";
 
 			// The arguments are parsed by position in InternalLaunch, so their order must match:
 			// debug flag, mode, then the quoted identifier.
 			var args = string.Format("{0} {1} \"{2}\"", isDebug.ToString(), proxyOptions.Mode, proxyOptions.UniqueIdentifier);
 
-			Process.Start(fullPath, args);
+			using(Process.Start(fullPath, args))
+			{ }
 		}
 
 		private static string GetAssemblyPath(Assembly assembly)

@@ -50,61 +50,70 @@ namespace Zalmelin.Security.CCVMS.Remoting
 				if(!isFirstInstance)
 					return;
 
-				// The working directory is set to the executable's folder so that relative config
-				// and SDK paths resolve the same way however the process was started.
-				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
-
+				// The mutex is released however DoMain leaves, so it is never left abandoned for the
+				// next proxy.
 				try
 				{
-					// Start our service
-					this.service.Start(launchOptions, configFileName);
-				}
-				catch(AddressAlreadyInUseException)
-				{
-					// if this exception occurs, it means that the service is already running, so exit.
-					return;
-				}
+					// The working directory is set to the executable's folder so that relative config
+					// and SDK paths resolve the same way however the process was started.
+					Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
 
-				// The launcher waits on this same named event, so it must be set only after the
-				// service has started listening.
-				using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, launchOptions.GetProxyWaitHandleName()))
-				{
-					eventHandle.Set();
-
-					bool showConsole = false;
-					object openConsoleValue = null;
 					try
 					{
-						//Show Command Centre's video proxy console if the registry key exists and is non-zero.
-						openConsoleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seltenor\Command Centre FT", "VideoProxyConsole", 0);
+						// Start our service
+						this.service.Start(launchOptions, configFileName);
 					}
-					finally
+					catch(AddressAlreadyInUseException)
 					{
-						// GetValue returns null when the key is missing; a value that is present
-						// but not a DWORD would make this cast throw.
-						if(openConsoleValue != null)
-							showConsole = (int)openConsoleValue != 0;
+						// if this exception occurs, it means that the service is already running, so exit.
+						return;
 					}
 
-					if(isDebug)
-						showConsole = true;
-
-					if(showConsole)
+					// The launcher waits on this same named event, so it must be set only after the
+					// service has started listening.
+					using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, launchOptions.GetProxyWaitHandleName()))
 					{
-						ConsoleHelper.Create();
-						VMSLogger.EnableConsole();
+						eventHandle.Set();
 
-						// Used to keep the program alive, if the software starts to close show the console.
-						Application.Run(new HiddenForm());
+						bool showConsole = false;
+						object openConsoleValue = null;
+						try
+						{
+							//Show Command Centre's video proxy console if the registry key exists and is non-zero.
+							openConsoleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seltenor\Command Centre FT", "VideoProxyConsole", 0);
+						}
+						finally
+						{
+							// GetValue returns null when the key is missing; a value that is present
+							// but not a DWORD would make this cast throw.
+							if(openConsoleValue != null)
+								showConsole = (int)openConsoleValue != 0;
+						}
 
-						ConsoleHelper.Destroy();
+						if(isDebug)
+							showConsole = true;
+
+						if(showConsole)
+						{
+							ConsoleHelper.Create();
+							VMSLogger.EnableConsole();
+
+							// Used to keep the program alive, if the software starts to close show the console.
+							Application.Run(new HiddenForm());
+
+							ConsoleHelper.Destroy();
+						}
+						else
+							Application.Run();
+
+						// The event is reset on exit so a later launcher waits for a new proxy instead
+						// of connecting to a dead pipe.
+						eventHandle.Reset();
 					}
-					else
-						Application.Run();
-
-					// The event is reset on exit so a later launcher waits for a new proxy instead
-					// of connecting to a dead pipe.
-					eventHandle.Reset();
+				}
+				finally
+				{
+					mutex.ReleaseMutex();
 				}
 			}
 		}

@@ -41,9 +41,12 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             RunInSdkThread = runInSdkThread;
         }
 
-        public void WaitForComplete(Int32 miliseconds = -1)
+        /// <summary>
+        /// Returns false when the request was not completed within the given time.
+        /// </summary>
+        public Boolean WaitForComplete(Int32 miliseconds = -1)
         {
-            _eventComplete.WaitOne();
+            return _eventComplete.WaitOne(miliseconds);
         }
 
         public void Done()

@@ -20,9 +20,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
     public abstract class CameraBase
     {
         /// <summary>
-        /// Shared by all instances, so each new camera overwrites its Identity.
+        /// One per camera, so each carries its own camera's Identity.
         /// </summary>
-        protected static readonly VMSLogger _logger = new VMSLogger();
+        protected readonly VMSLogger _logger = new VMSLogger();
 
         /// <summary>
         /// Session info of current camera object.
@@ -46,8 +46,8 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         /// </summary>
         private SafeThread _safeThread;
         /// <summary>
-        /// Holds the pan and tilt from the previous mouse event; SessionInfo.PTZSpeed is sent when
-        /// this differs from it.
+        /// Holds the pan and tilt from the latest mouse event; a speed is sent when this differs
+        /// from SessionInfo.PTZSpeed, the speed last sent.
         /// </summary>
         private PTZSpeed _ptzNewSpeed = new PTZSpeed();
         protected int _videoHandle = 0;
@@ -391,7 +391,10 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         protected virtual bool OnCameraDestroy()
         {
             // Throws if the camera is destroyed twice, because _videoPanel is set to null here.
+            // The viewer control is disposed as well: with the diagnostic view it holds the
+            // video panel, without it it is the video panel.
             _videoPanel.Dispose();
+            _viewerControl.Dispose();
             _videoPanel = null;
             return true;
         }
@@ -490,8 +493,10 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                 if (Control.MouseButtons.HasFlag(MouseButtons.Left))
                 {
                     PanTilt panTilt = OnScreenPTZController.CalculatePanTilt(e.X, e.Y, _videoPanel.Width, _videoPanel.Height);
-                    // The speed sent comes from the previous event, so commands trail the mouse by
-                    // one move.
+                    // The speed for this mouse position is sent when it differs from the last
+                    // speed sent.
+                    _ptzNewSpeed.Pan = (int)panTilt.Pan;
+                    _ptzNewSpeed.Tilt = (int)panTilt.Tilt;
                     if (!_ptzNewSpeed.Equals(SessionInfo.PTZSpeed))
                     {
                         _logger.Trace("PTZ CHANGED -- P={0} -> {3}, T={1} -> {4}, Z={2} -> {5}", SessionInfo.PTZSpeed.Pan, SessionInfo.PTZSpeed.Tilt, SessionInfo.PTZSpeed.Zoom, _ptzNewSpeed.Pan, _ptzNewSpeed.Tilt, _ptzNewSpeed.Zoom);
@@ -503,8 +508,6 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                         SessionInfo.PTZSpeed.Zoom = _ptzNewSpeed.Zoom; 
                         PanTiltZoom(SessionInfo.PTZSpeed);
                     }
-                    _ptzNewSpeed.Pan = (int)panTilt.Pan;
-                    _ptzNewSpeed.Tilt = (int)panTilt.Tilt;
                 }
             }
         }

@@ -171,13 +171,18 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             _OnThreadProcess();
 
             // Once the process action returns, every request still queued is replied true so
-            // synchronous callers never hang. Clearing _thread under the lock makes later
-            // CallWorker calls fail and lets Create start a new worker.
+            // synchronous callers never hang, and the queue is emptied and its gate opened, so a
+            // new worker does not run them again and a caller waiting at the gate goes on.
+            // Clearing _thread under the lock makes later CallWorker calls fail and lets Create
+            // start a new worker.
             lock (_accessLock)
             {
                 //notify blocked request
                 foreach (var request in _commands)
                     request.Reply(true);
+                _commands.Clear();
+                _hasNewEvent.Reset();
+                _queueAvailable.Set();
 
                 //clear thread
                 _thread = null;

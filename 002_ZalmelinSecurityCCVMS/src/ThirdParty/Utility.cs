@@ -90,6 +90,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 					uniqueIdentifier = "";
 			}
 
+			// Set once the shutdown thread has shut the SDK down, so it is not shut down again below.
+			bool sdkShutDown = false;
+
 			Thread thread = new Thread(() =>
 			{
 				int sessionId = Process.GetCurrentProcess().SessionId;
@@ -129,6 +132,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 
 				if(shutdownSDK != null)
 					DALRONEXThreadingHelper.SDKDispatch(() => { shutdownSDK(); });
+				sdkShutDown = true;
 
 				// Ends the Application.Run loop in DoMain, which lets InternalLaunch return.
 				Application.Exit();
@@ -154,7 +158,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 			wrapper.DoMain(settingsFileName, isDebug, proxyMode, uniqueIdentifier);
 
 			//Shutdown the SDK when the process is closing - just for standalone.
-			if(isDebug && (shutdownSDK != null))
+			if(isDebug && (shutdownSDK != null) && !sdkShutDown)
 				DALRONEXThreadingHelper.SDKDispatch(() => { shutdownSDK(); });
 		}
 	}

@@ -11,7 +11,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 {
     internal sealed class VideoSession : IDisposable
     {
-        static readonly VMSLogger _logger = new VMSLogger();
+        readonly VMSLogger _logger = new VMSLogger();
 
         #region Member Variables //
 
@@ -399,47 +399,54 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         {
             if (this.IsSessionValid == false) return false;
 
-            _ptzLastWheelZoomTime = DateTime.UtcNow;  //  should be more accurate than DateTime.Now
-
-            // Only the first wheel event of a burst sends a zoom command; later events just
-            // refresh the timestamp unless the speed changes.
-            if (_ptzWheelZoomStopTimer == null)
+            // The timer field is read and changed under _lockSession, here and in the timer's
+            // callback, which runs on a pool thread.
+            lock (_lockSession)
             {
-                _ptzWheelZoomStopTimer = new System.Timers.Timer(500);
-                _ptzWheelZoomStopTimer.Elapsed += (s, e) =>
+                _ptzLastWheelZoomTime = DateTime.UtcNow;  //  should be more accurate than DateTime.Now
+
+                // Only the first wheel event of a burst sends a zoom command; later events just
+                // refresh the timestamp unless the speed changes.
+                if (_ptzWheelZoomStopTimer == null)
                 {
-                    // The timer fires every 500 ms; zoom stops only after a full 500 ms with no
-                    // wheel event, so continuous scrolling keeps the zoom running. For example,
-                    // wheel events at 0, 300 and 600 ms hold the zoom until the tick that finds
-                    // more than 500 ms since 600 ms.
-                    if ((DateTime.UtcNow - _ptzLastWheelZoomTime).TotalMilliseconds > 500)
+                    _ptzWheelZoomStopTimer = new System.Timers.Timer(500);
+                    _ptzWheelZoomStopTimer.Elapsed += (s, e) =>
                     {
-                        _camera.LogFramework("Stop Zooming");
+                        // The timer fires every 500 ms; zoom stops only after a full 500 ms with no
+                        // wheel event, so continuous scrolling keeps the zoom running. For example,
+                        // wheel events at 0, 300 and 600 ms hold the zoom until the tick that finds
+                        // more than 500 ms since 600 ms. A tick of a timer already cleared does
+                        // nothing.
+                        lock (_lockSession)
+                        if (_ptzWheelZoomStopTimer == s && (DateTime.UtcNow - _ptzLastWheelZoomTime).TotalMilliseconds > 500)
+                        {
+                            _camera.LogFramework("Stop Zooming");
 
-                        // signal a stop zoom command using only zoom parameter.
-                        this.PanTiltZoom(0, 0, 0, 0);  //  0 stops the PTZ operation
+                            // signal a stop zoom command using only zoom parameter.
+                            this.PanTiltZoom(0, 0, 0, 0);  //  0 stops the PTZ operation
 
-                        // Disposing and clearing the timer lets the next wheel event create a new
-                        // one and send a fresh starting zoom command.
-                        _ptzWheelZoomStopTimer.Dispose();
-                        _ptzWheelZoomStopTimer = null;
-                    }
-                    return;
-                };
+                            // Disposing and clearing the timer lets the next wheel event create a new
+                            // one and send a fresh starting zoom command.
+                            _ptzWheelZoomStopTimer.Dispose();
+                            _ptzWheelZoomStopTimer = null;
+                        }
+                        return;
+                    };
 
-                _ptzWheelZoomStopTimer.Enabled = true;
+                    _ptzWheelZoomStopTimer.Enabled = true;
 
-                _camera.LogFramework("Zooming starts");
+                    _camera.LogFramework("Zooming starts");
 
-                // send first zoom command using given zoom speed.
-                return this.PanTiltZoom(0, 0, zoomSpeed, zoomLevel);
-            }
-            else if (Info.PTZSpeed.Zoom != zoomSpeed)
-            {  // if zoom speed changed, we need to re-issue zoom command.
+                    // send first zoom command using given zoom speed.
+                    return this.PanTiltZoom(0, 0, zoomSpeed, zoomLevel);
+                }
+                else if (Info.PTZSpeed.Zoom != zoomSpeed)
+                {  // if zoom speed changed, we need to re-issue zoom command.
 
-                _camera.LogFramework("Zooming changed");
+                    _camera.LogFramework("Zooming changed");
 
-                return this.PanTiltZoom(0, 0, zoomSpeed, zoomLevel);
+                    return this.PanTiltZoom(0, 0, zoomSpeed, zoomLevel);
+                }
             }
 
             return true;

@@ -137,9 +137,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 
         public void Dispose()
         {
-            // The delete requests are queued from the SDK thread while the lock is held. The
-            // dictionary is cleared right away, so the queued workers find no token and return
-            // early.
+            // The delete requests are queued from the SDK thread while the lock is held. Each
+            // queued worker takes its session out of the dictionary once the lock is free, then
+            // disposes it and tells the SDK the session ended.
             DALRONEXThreadingHelper.SDKDispatch((Action)delegate()
             {
                 lock (_lockAllSessions)
@@ -155,9 +155,11 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                             _logger.Error("Displose session failed: {0}", ex.ToString());
                         }
                     }
-                    _sessions.Clear();
                 }
             });
+
+            // Ends the watchdog thread.
+            _monitorEvent.Set();
 
             // This runs after SDKDispatch returns, so it waits only as long as SDKDispatch itself
             // blocks.
@@ -200,7 +202,13 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                     if (rc == ActionResult.Succeeded)
                     {
                         rc = AddSession(session);
+                        // A started session the dictionary refused is stopped here.
+                        if (rc != ActionResult.Succeeded)
+                            session.Dispose();
                     }
+                    // The SDK is told that a session it accepted was not kept.
+                    if (rc != ActionResult.Succeeded)
+                        _sdkProcessor.OnSessionEnd(sessionInfo);
                 }
 
             });
@@ -233,13 +241,14 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             return rc;
         }
         /// <summary>
-        /// This lookup does not take _lockAllSessions. A null token gives null instead of the
-        /// exception that TryGetValue would throw.
+        /// The lookup takes _lockAllSessions, as the writers do. A null token gives null instead
+        /// of the exception that TryGetValue would throw.
         /// </summary>
         private VideoSession GetSession(string sessionToken)
         {
             VideoSession session = null;
             if(sessionToken!=null)
+            lock (_lockAllSessions)
             if(_sessions.TryGetValue(sessionToken, out session))
             {
                 if(session.IsDeleting || session.IsReadyToDelete)
