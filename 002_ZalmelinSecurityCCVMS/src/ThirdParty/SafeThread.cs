@@ -145,7 +145,8 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                 }
                 _hasNewEvent.Set();
 
-                // Closes the gate once the queue reaches QueueSize. GetRequest reopens it.
+                // Closes the gate once the queue reaches QueueSize. GetRequest, or the worker's end,
+                // reopens it.
                 if (_commands.Count() >= QueueSize)
                 {
                     _queueAvailable.Reset();
