@@ -50,71 +50,67 @@ namespace Zalmelin.Security.CCVMS.Remoting
 				if(!isFirstInstance)
 					return;
 
-				// The mutex is released however DoMain leaves, so it is never left abandoned for the
-				// next proxy.
+				// The working directory is set to the executable's folder so that relative config
+				// and SDK paths resolve the same way however the process was started.
+				Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+
 				try
 				{
-					// The working directory is set to the executable's folder so that relative config
-					// and SDK paths resolve the same way however the process was started.
-					Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
+					// Start our service
+					this.service.Start(launchOptions, configFileName);
+				}
+				catch(AddressAlreadyInUseException)
+				{
+					// if this exception occurs, it means that the service is already running, so exit,
+					// releasing the mutex so that it is not left abandoned for the next proxy.
+					mutex.ReleaseMutex();
+					return;
+				}
 
+				// The launcher waits on this same named event, so it must be set only after the
+				// service has started listening.
+				using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, launchOptions.GetProxyWaitHandleName()))
+				{
+					eventHandle.Set();
+
+					bool showConsole = false;
+					object openConsoleValue = null;
 					try
 					{
-						// Start our service
-						this.service.Start(launchOptions, configFileName);
+						//Show Command Centre's video proxy console if the registry key exists and is non-zero.
+						openConsoleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seltenor\Command Centre FT", "VideoProxyConsole", 0);
 					}
-					catch(AddressAlreadyInUseException)
+					finally
 					{
-						// if this exception occurs, it means that the service is already running, so exit.
-						return;
+						// GetValue returns null when the key is missing; a value that is present
+						// but not a DWORD would make this cast throw.
+						if(openConsoleValue != null)
+							showConsole = (int)openConsoleValue != 0;
 					}
 
-					// The launcher waits on this same named event, so it must be set only after the
-					// service has started listening.
-					using(var eventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, launchOptions.GetProxyWaitHandleName()))
+					if(isDebug)
+						showConsole = true;
+
+					if(showConsole)
 					{
-						eventHandle.Set();
+						ConsoleHelper.Create();
+						VMSLogger.EnableConsole();
 
-						bool showConsole = false;
-						object openConsoleValue = null;
-						try
-						{
-							//Show Command Centre's video proxy console if the registry key exists and is non-zero.
-							openConsoleValue = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Seltenor\Command Centre FT", "VideoProxyConsole", 0);
-						}
-						finally
-						{
-							// GetValue returns null when the key is missing; a value that is present
-							// but not a DWORD would make this cast throw.
-							if(openConsoleValue != null)
-								showConsole = (int)openConsoleValue != 0;
-						}
+						// Used to keep the program alive, if the software starts to close show the console.
+						Application.Run(new HiddenForm());
 
-						if(isDebug)
-							showConsole = true;
-
-						if(showConsole)
-						{
-							ConsoleHelper.Create();
-							VMSLogger.EnableConsole();
-
-							// Used to keep the program alive, if the software starts to close show the console.
-							Application.Run(new HiddenForm());
-
-							ConsoleHelper.Destroy();
-						}
-						else
-							Application.Run();
-
-						// The event is reset on exit so a later launcher waits for a new proxy instead
-						// of connecting to a dead pipe.
-						eventHandle.Reset();
+						ConsoleHelper.Destroy();
 					}
+					else
+						Application.Run();
+
+					// The event is reset on exit so a later launcher waits for a new proxy instead
+					// of connecting to a dead pipe.
+					eventHandle.Reset();
 				}
-				finally
-				{
-					mutex.ReleaseMutex();
-				}
+
+				// Released on exit, so the next proxy's wait takes it instead of finding it abandoned.
+				mutex.ReleaseMutex();
 			}
 		}
 	}
