@@ -141,6 +141,7 @@ namespace CCVMS.Tests
             UiPump.WaitFor(() => camera.Field<object>("d_camera") != null);
             Assert.True(camera.Run(() => camera.Camera.PlayStored(from)));
             UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() > from.AddSeconds(1.2));
+            var streamer = camera.Field<NS_CLI.Streamer>("d_streamer");
 
             Assert.True(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Pause)));
             // A frame that was being drawn when the pause came may still land.
@@ -148,6 +149,8 @@ namespace CCVMS.Tests
             DateTime paused = camera.Camera.StoredVideoTimestampUTC();
             Thread.Sleep(1500);
             Assert.Equal(paused, camera.Camera.StoredVideoTimestampUTC());
+            // The paused stream is stopped, not left running: it makes no more frames.
+            Assert.Null(streamer.GetLatestFrame());
 
             Assert.True(camera.Run(() => camera.Camera.SetPlaySpeed(VmsPlaySpeed.Forward)));
             UiPump.WaitFor(() => camera.Camera.StoredVideoTimestampUTC() != paused);
@@ -236,6 +239,29 @@ namespace CCVMS.Tests
                 form.Dispose();
                 UiPump.Pump(50);
             }
+        }
+
+        [Fact]
+        public void DestroyedCameraStopsItsStreamAndItsCameraLookups()
+        {
+            var playing = Start("1");
+            var unknown = Start("7");
+            playing.SetLicensed();
+            Assert.True(playing.Run(() => playing.Camera.PlayLive()));
+            UiPump.WaitFor(() => playing.LastFrameCentre() != null);
+            var streamer = playing.Field<NS_CLI.Streamer>("d_streamer");
+            var lookups = unknown.Field<System.Timers.Timer>("d_camera_info_timer");
+            Assert.True(lookups.Enabled);
+
+            foreach (NvrPluginCamera camera in new[] { playing, unknown })
+            {
+                System.Threading.Tasks.Task.Run(() => camera.Camera.Stop()).Wait(10000);
+                _cameras.Remove(camera);
+            }
+
+            Thread.Sleep(300);
+            Assert.Null(streamer.GetLatestFrame());
+            Assert.False(lookups.Enabled);
         }
 
         [Fact]

@@ -144,7 +144,11 @@ namespace ZalmelinPlugin
                     {
                         String s = String.Format("ptz?camera_id={0}&go_preset={1}", d_camera.id, preset.id);
                         LogMessage("DoGotoPreset [" + s + "]");
-                        HttpGet(s)?.Close();
+                        WebResponse response = HttpGet(s);
+                        if (response == null)
+                            return false;
+
+                        response.Close();
                         return true;
                     }
                 }
@@ -161,8 +165,12 @@ namespace ZalmelinPlugin
             try
             {
                 // Format is move=pan.tilt.zoom. d_camera null throws here and is reported as
-                // failure.
-                HttpGet(String.Format("ptz?camera_id={0}&move={1}.{2}.{3}", d_camera.id, speed.Pan, -speed.Tilt, speed.Zoom))?.Close();
+                // failure, as is a failed request.
+                WebResponse response = HttpGet(String.Format("ptz?camera_id={0}&move={1}.{2}.{3}", d_camera.id, speed.Pan, -speed.Tilt, speed.Zoom));
+                if (response == null)
+                    return false;
+
+                response.Close();
             }
             catch
             {
@@ -212,7 +220,10 @@ namespace ZalmelinPlugin
                 return false;
             }
 
-            d_last_frame = null;
+            lock (mutex)
+            {
+                d_last_frame = null;
+            }
             d_requested_time = startTimeUtc;
 
             if (d_camera == null || d_camera.review_tracks == null || d_camera.review_tracks.Count == 0)
@@ -269,8 +280,9 @@ namespace ZalmelinPlugin
                     d_pause_time = StoredVideoTimestampUTC();
                     d_is_paused = true;
                     d_video_output_timer.Stop();
-                    // The streamer is dropped without stop(); the next startStream creates a new
-                    // one.
+                    // The streamer is stopped and dropped; resuming starts a new one through
+                    // startStream.
+                    d_streamer.stop();
                     d_streamer = null;
 
                     return true;
@@ -311,13 +323,15 @@ namespace ZalmelinPlugin
             if (Interlocked.CompareExchange(ref d_sync_point, 1, 0) != 0)
                 return;
 
-            if (d_streamer == null)
+            // Read once, as a pause may drop the streamer while this tick runs.
+            Streamer streamer = d_streamer;
+            if (streamer == null)
             {
                 d_sync_point = 0;
                 return;
             }
 
-            Frame frame = d_streamer.GetLatestFrame();
+            Frame frame = streamer.GetLatestFrame();
 
             if (frame != null && frame.image != null)
             {
@@ -338,7 +352,8 @@ namespace ZalmelinPlugin
                 int locationX = (panelWidth - Convert.ToInt32(iImageWidth * factor)) / 2;
                 int locationY = (panelHeight - Convert.ToInt32(iImageHeight * factor)) / 2;
 
-                _videoPanel.CreateGraphics().DrawImage(frame.image, locationX, locationY, Convert.ToInt32(iImageWidth * factor), Convert.ToInt32(iImageHeight * factor));
+                using (System.Drawing.Graphics graphics = _videoPanel.CreateGraphics())
+                    graphics.DrawImage(frame.image, locationX, locationY, Convert.ToInt32(iImageWidth * factor), Convert.ToInt32(iImageHeight * factor));
                 lock (mutex)
                 {
                     // Only the previous frame's image is disposed; the newest is kept for
@@ -528,6 +543,9 @@ namespace ZalmelinPlugin
             while (Interlocked.CompareExchange(ref d_sync_point, -1, 0) != 0 && --i > 0)
                 System.Threading.Thread.Sleep(1);
 
+            if (d_streamer != null)
+                d_streamer.stop();
+
             return base.OnCameraDestroy();
         }
 
@@ -583,6 +601,7 @@ namespace ZalmelinPlugin
                 if (d_video_output_timer != null)
                 {
                     d_video_output_timer.Stop();
+                    d_video_output_timer.Dispose();
                     int count = 1000;
                     // Waits up to about one second for a running draw to release the flag, then
                     // leaves it held so no draw runs during the swap.
