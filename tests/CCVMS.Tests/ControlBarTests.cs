@@ -140,6 +140,87 @@ namespace CCVMS.Tests
                 host.WaitForCall("SetPlaySpeed(Pause)");
             }
         }
+
+        [Fact]
+        public void RightEventTriangleInLimitedStreamingSeeksToThePreEventStartThenTheEvent()
+        {
+            DateTime eventTime = DateTime.UtcNow.AddMinutes(-30);
+            using (var host = ControlBarTestHost.StartStored(eventTime.AddMinutes(-10)))
+            {
+                host.Bar.LimitedStreamingMode = true;
+                host.Bar.SetEventInformation(eventTime, 10, 30);
+                host.SettleTrackbarAt(eventTime.AddMinutes(-10));
+                host.Sdk.Clear();
+
+                // The event lies past the right edge, so its triangle is drawn there.
+                Control trackbar = host.BarField<Control>("_trackbar");
+                ControlBarTestHost.CallProtected(trackbar, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, trackbar.Width - 2, trackbar.Height / 2, 0));
+                host.WaitForCall("PlayStored(" + eventTime.ToString("o") + ")");
+                Assert.Equal(new[] { "PlayStored(" + eventTime.AddSeconds(-10).ToString("o") + ")", "PlayStored(" + eventTime.ToString("o") + ")" }, host.Sdk.Calls.Where(x => x.StartsWith("PlayStored")));
+            }
+        }
+
+        [Fact]
+        public void ExpanderSetFromCodeShowsTheImageOfItsState()
+        {
+            using (var expander = new ExpanderButton())
+            {
+                // The image for the new state is loaded in place of the collapsed one.
+                Image collapsed = expander.Image;
+                expander.Expanded = true;
+                Assert.NotSame(collapsed, expander.Image);
+            }
+        }
+
+        [Fact]
+        public void FloatingAdvancedOptionsKeepTheGrabPointWhileDragged()
+        {
+            using (var form = new Form { ClientSize = new Size(640, 480), StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) })
+            {
+                var options = new VMSAdvancedOptions { Location = new Point(100, 100) };
+                form.Controls.Add(options);
+                form.Show();
+                UiPump.Pump(50);
+
+                object panel = typeof(VMSAdvancedOptions).GetField("flowLayoutLeft", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(options);
+                Action<string, int, int> mouse = (handler, x, y) => typeof(VMSAdvancedOptions).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)
+                    .Invoke(options, new[] { panel, new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
+                mouse("Layout_OnMouseDown", 50, 40);
+                mouse("Layout_OnMouseMove", 60, 45);
+                mouse("Layout_OnMouseUp", 60, 45);
+                Assert.Equal(new Point(110, 105), options.Location);
+            }
+        }
+
+        [Fact]
+        public void ToolbarContainerScrollsWithItsButtonsAndShowsTheFirstItemsOnceAllFit()
+        {
+            using (var form = new Form { ClientSize = new Size(300, 100), StartPosition = FormStartPosition.Manual, Location = new Point(0, 0) })
+            {
+                // Three cells in one row for five items: two items and the forward button.
+                var container = new VMSToolbarContainer { Size = new Size(84, 28) };
+                form.Controls.Add(container);
+                var items = Enumerable.Range(0, 5).Select(i => new VMSToolbarItem(VmsToolbarId.GeneralPlayback, VmsToolbarItemId.CustomButtonStart + i, VmsViewerAction.TakeSnapshot, new Bitmap(16, 16), null, "")).ToList();
+                items.ForEach(container.AddToolbarItem);
+                form.Show();
+                UiPump.Pump(50);
+
+                // A real click on the forward button, which lays the grid out again from its own
+                // click handler.
+                var forward = (Control)typeof(VMSToolbarContainer).GetField("_rightMoveButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(container);
+                MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+                foreach (int msg in new[] { 0x0201, 0x0202 }) // WM_LBUTTONDOWN, WM_LBUTTONUP
+                    wndProc.Invoke(forward, new object[] { Message.Create(forward.Handle, msg, (IntPtr)(msg == 0x0201 ? 1 : 0), (IntPtr)((5 << 16) | 5)) });
+                UiPump.Pump(50);
+                Assert.False(container.Controls.Contains(items[0]));
+                // The replaced scroll button is released, not left behind.
+                Assert.True(forward.IsDisposed);
+
+                container.Width = 168;
+                Assert.True(container.Controls.Contains(items[0]));
+                Assert.Equal(Point.Empty, items[0].Location);
+            }
+        }
     }
 
     /// <summary>

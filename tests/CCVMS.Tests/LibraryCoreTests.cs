@@ -123,6 +123,30 @@ namespace CCVMS.Tests
         }
 
         [Fact]
+        public void RenderAreaKeyPollStopsWhenTheAreaIsDisposed()
+        {
+            var area = new VMSRenderArea();
+            var timer = (System.Windows.Forms.Timer)typeof(VMSRenderArea).GetField("_keyboardPTZTimer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(area);
+            area.Dispose();
+            Assert.False(timer.Enabled);
+        }
+
+        [Fact]
+        public void StatusOverlayReleasesTheRegionItReplacesOnResize()
+        {
+            using (var overlay = new VMSVideoStatusOverlay())
+            using (var g = Graphics.FromImage(new Bitmap(1, 1)))
+            {
+                Region previous = overlay.Region;
+                overlay.Size = new Size(100, 80);
+                Assert.NotSame(previous, overlay.Region);
+                Assert.Equal(100, Math.Round(overlay.Region.GetBounds(g).Width));
+                // A released region can no longer be read.
+                Assert.ThrowsAny<ArgumentException>(() => previous.GetBounds(g));
+            }
+        }
+
+        [Fact]
         public void SettingsFileIsWrittenWithTheViewersDefaultsOnlyOnceAndReadBack()
         {
             using (var settings = new LibraryCoreSettingsFile())

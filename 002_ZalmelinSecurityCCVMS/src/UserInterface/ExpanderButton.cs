@@ -44,6 +44,15 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 }
                 // Assigning the same value again still raises the matching event.
                 m_expanded = value;
+
+                // change the image
+                ComponentResourceManager resources = new ComponentResourceManager(typeof(ExpanderButton));
+                // The image is chosen from the new state, and the one it replaces is released.
+                Image previousImage = Image;
+                Image = Expanded
+                        ? (Image)resources.GetObject("Expander_expanded")
+                        : (Image)resources.GetObject("Expander_collapsed");
+                previousImage.Dispose();
                 Invalidate();
             }
         }
@@ -78,15 +87,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         {
             // Click handlers run before the toggle, so they see the state from before the click.
             base.OnClick(e);
-            // toggle the expanded state
+            // toggle the expanded state, which also changes the image
             Expanded = !Expanded;
-
-            // change the image
-            ComponentResourceManager resources = new ComponentResourceManager(typeof(ExpanderButton));
-            // The image is chosen from the new state after the toggle.
-            Image = Expanded
-                    ? (Image)resources.GetObject("Expander_expanded")
-                    : (Image)resources.GetObject("Expander_collapsed");
         }
 
         /// <summary>

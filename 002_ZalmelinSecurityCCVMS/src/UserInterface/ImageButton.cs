@@ -114,9 +114,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 if ( fill != Color.Empty )
                 {
-                    Image temp = Image.Clone() as Image;
                     // Pixels are written into a separate Bitmap so the Image property is never
                     // altered by tinting.
+                    using ( Image temp = Image.Clone() as Image )
                     using ( Bitmap bmp = new Bitmap(temp) )
                     {
                         // colorize the icon

@@ -354,9 +354,13 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             // this control's own mouse events.
             base.OnMouseDown( e );
             // Dragging starts only while the control is not docked by WinForms. The snap state in
-            // _docked is separate and is set by PerformDock.
+            // _docked is separate and is set by PerformDock. The grab point is kept in the
+            // coordinates the move handler reads e in, so the toolbar keeps it under the pointer.
             if ( Dock == DockStyle.None )
+                {
                 _dragging = true;
+                _dragOffset = new Point( e.X, e.Y );
+                }
             }
 
         protected void Layout_OnMouseUp( object sender, MouseEventArgs e )

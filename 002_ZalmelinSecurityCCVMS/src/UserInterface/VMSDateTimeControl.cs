@@ -187,7 +187,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             base.OnResize(e);
 
             //center the components
-            int totalWidth = txtDayMonthYr.Width + txtHr.Width + txtMin.Width + txtSec.Width + DATE_TIME_PXL_GAP + TIME_PXL_GAP;
+            int totalWidth = txtDayMonthYr.Width + txtHr.Width + txtMin.Width + txtSec.Width + DATE_TIME_PXL_GAP + 2 * TIME_PXL_GAP;
             int left = (Width - totalWidth) / 2;
             txtDayMonthYr.Left = left;
             left += txtDayMonthYr.Width + DATE_TIME_PXL_GAP;

@@ -32,8 +32,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         public VMSRenderArea()
         {
             InitializeComponent();         
-            _keyboardPTZTimer = new Timer();
-            // Polls keys every 50 ms, about 20 times a second, for the whole life of the control.
+            _keyboardPTZTimer = new Timer(components);
+            // Polls keys every 50 ms, about 20 times a second, for the whole life of the control;
+            // being in components, it is stopped and released when the control is disposed.
             _keyboardPTZTimer.Interval = 50;
             _keyboardPTZTimer.Tick += KeyboardPTZTimer_Tick;
             _keyboardPTZTimer.Enabled = true;

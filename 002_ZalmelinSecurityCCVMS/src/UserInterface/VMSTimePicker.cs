@@ -30,7 +30,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 // -3 becomes 0.
                 _timeValue = (TimeMode == VmsTimePickerMode.HOUR) ? 
                              Math.Min(Math.Max(0, value), 23) :
-                             Math.Min(Math.Max(0, value), 60);
+                             Math.Min(Math.Max(0, value), 59);
                 Invalidate(OuterRectangle);
             }
         }
@@ -58,7 +58,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 base.Font = value;
                 // The inner-ring font is bold and one point larger, and is rebuilt on every Font
-                // change.
+                // change; the one it replaces is released unless it is the shared default.
+                if (_innerFont != VMSFonts.Segoe_12_Bold) _innerFont.Dispose();
                 _innerFont = new Font(base.Font.FontFamily, base.Font.Size + 1, FontStyle.Bold);
                 Invalidate(OuterRectangle);
             }
@@ -393,6 +394,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 components.Dispose();
             }
+            if (disposing && _innerFont != VMSFonts.Segoe_12_Bold) _innerFont.Dispose();
             base.Dispose(disposing);
         }
 

@@ -41,8 +41,13 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             int maxItems = rows * cols;
 
             bool scrollButtonVisible = (_toolbarItems.Count > maxItems);
-            // Every call rebuilds the controls from scratch, on add, resize and scroll.
+            // Once everything fits there is no back button, so the grid starts at the first item.
+            if (!scrollButtonVisible) _displayOffset = 0;
+            // Every call rebuilds the controls from scratch, on add, resize and scroll; the scroll
+            // buttons and their images are made anew below, so the previous ones are released.
             Controls.Clear();
+            if (_leftMoveButton != null) { _leftMoveButton.Image.Dispose(); _leftMoveButton.Dispose(); }
+            if (_rightMoveButton != null) { _rightMoveButton.Image.Dispose(); _rightMoveButton.Dispose(); }
 
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(VMSToolbarContainer));
             // The back image follows the column count and the forward image follows the row count:

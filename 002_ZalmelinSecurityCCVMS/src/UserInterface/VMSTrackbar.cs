@@ -906,7 +906,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                         {
                             if (LimitedStreamingMode)
                             {
-                                DragCompleted(this, new DragCompletedEventArgs(m_eventTimeUTC.Value.Subtract(PostEventTime), false));
+                                DragCompleted(this, new DragCompletedEventArgs(m_eventTimeUTC.Value.Subtract(PreEventTime), false));
                                 DragCompleted(this, new DragCompletedEventArgs(m_eventTimeUTC.Value, false));
                             }
                             else

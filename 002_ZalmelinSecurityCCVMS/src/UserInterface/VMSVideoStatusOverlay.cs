@@ -20,7 +20,13 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         public VMSVideoStatusOverlay()
         {
             InitializeComponent();
-            Region = Region.FromHrgn(NativeMethods.CreateRoundRectRgn(0, 0, Width, Height, CalculateBorderRadius(), CalculateBorderRadius()));
+            // Region.FromHrgn copies the native region. On Windows the handle is the caller's to
+            // release; elsewhere NativeMethods keeps it until its next call.
+            IntPtr regionHandle = NativeMethods.CreateRoundRectRgn(0, 0, Width, Height, CalculateBorderRadius(), CalculateBorderRadius());
+            Region previousRegion = Region;
+            Region = Region.FromHrgn(regionHandle);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) Region.ReleaseHrgn(regionHandle);
+            if (previousRegion != null) previousRegion.Dispose();
         }
 
         #endregion
@@ -92,8 +98,13 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            // The region is fixed to the size it was built with, so it is rebuilt on every resize.
-            Region = Region.FromHrgn(NativeMethods.CreateRoundRectRgn(0, 0, Width, Height, CalculateBorderRadius(), CalculateBorderRadius()));
+            // The region is fixed to the size it was built with, so it is rebuilt on every resize,
+            // and the native handle and the replaced region are released as in the constructor.
+            IntPtr regionHandle = NativeMethods.CreateRoundRectRgn(0, 0, Width, Height, CalculateBorderRadius(), CalculateBorderRadius());
+            Region previousRegion = Region;
+            Region = Region.FromHrgn(regionHandle);
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT) Region.ReleaseHrgn(regionHandle);
+            if (previousRegion != null) previousRegion.Dispose();
         }
 
         /// <summary>Clean up any resources being used.</summary>
