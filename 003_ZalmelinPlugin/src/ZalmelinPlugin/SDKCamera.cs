@@ -582,11 +582,11 @@ namespace ZalmelinPlugin
 
         private void SelectReviewTrack()
         {
-            Dictionary<string, string> descToReviewUri = new Dictionary<string, string>();
+            Dictionary<string, string> reviewUriToDesc = new Dictionary<string, string>();
             foreach (ReviewTrack track in d_camera.review_tracks)
-                descToReviewUri.Add(track.uri, track.description);
+                reviewUriToDesc.Add(track.uri, track.description);
 
-            DropdownUserInput dropdown = new DropdownUserInput("Select the review track", descToReviewUri);
+            DropdownUserInput dropdown = new DropdownUserInput("Select the review track", reviewUriToDesc);
             if (dropdown.ShowDialog(_videoPanel) == System.Windows.Forms.DialogResult.OK)
                 d_review_track = dropdown.getKey();
         }
