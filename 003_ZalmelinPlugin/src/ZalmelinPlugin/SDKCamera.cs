@@ -346,7 +346,7 @@ namespace ZalmelinPlugin
                 // Scales to fit while keeping aspect ratio: a 1920x1080 image in an 800x600 panel
                 // gives factor 800/1920, so 800x450, centred with a 75 pixel top offset.
                 double factor = (double)panelWidth / iImageWidth;
-                if (((double)iImageHeight) * factor > (double)panelHeight)
+                if (iImageHeight * factor > panelHeight)
                     factor = (double)panelHeight / iImageHeight;
 
                 int locationX = (panelWidth - Convert.ToInt32(iImageWidth * factor)) / 2;
