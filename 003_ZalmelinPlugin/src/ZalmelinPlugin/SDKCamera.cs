@@ -89,8 +89,7 @@ namespace ZalmelinPlugin
                 {
                     // Frame times are taken as the recorder's local time and converted to UTC.
                     DateTime tp = DateTime.SpecifyKind((DateTime)d_last_frame.time, DateTimeKind.Local);
-                    tp = tp.ToUniversalTime();
-                    return tp;
+                    return tp.ToUniversalTime();
                 }
             }
 
