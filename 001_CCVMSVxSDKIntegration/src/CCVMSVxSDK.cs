@@ -86,18 +86,18 @@ namespace CCVMSVxSDKIntegration
 
         private string GetGStreamerPath()
         {
-            var gAuthorPath = string.Empty;
+            var gstreamerBinPath = string.Empty;
             var gstreamerPath = string.Empty;
             try
             {
-                gAuthorPath = System.Environment.GetEnvironmentVariable("GSTREAMER_BIN");
+                gstreamerBinPath = System.Environment.GetEnvironmentVariable("GSTREAMER_BIN");
             } catch { }
 
             // An unset variable returns null, which is not equal to string.Empty, so it still
             // reaches Directory.Exists, which returns false for null.
-            if (gAuthorPath != string.Empty && Directory.Exists(gAuthorPath))
+            if (gstreamerBinPath != string.Empty && Directory.Exists(gstreamerBinPath))
             {
-                gstreamerPath = gAuthorPath;
+                gstreamerPath = gstreamerBinPath;
             }
             else
             {
