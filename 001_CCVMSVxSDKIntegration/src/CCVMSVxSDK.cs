@@ -59,12 +59,12 @@ namespace CCVMSVxSDKIntegration
             SetGStreamerPath();
 
             var assembly = System.Reflection.Assembly.GetExecutingAssembly();
-            var patternButton = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.patterns_btn.png"));
-            var exportButton = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.export_btn.png"));
+            var patternImage = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.patterns_btn.png"));
+            var exportImage = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.export_btn.png"));
             // Loaded but never attached to a button, so no stream button appears on the toolbar.
-            var streamButton = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.stream_btn.png"));
-            _patternsButton = new CustomActionButton(this, "PatternsAction", PatternsAction, patternButton, "Pattern");
-            _exportButton = new CustomActionButton(this, "ExportAction", ExportAction, exportButton, "Export");
+            var streamImage = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.stream_btn.png"));
+            _patternsButton = new CustomActionButton(this, "PatternsAction", PatternsAction, patternImage, "Pattern");
+            _exportButton = new CustomActionButton(this, "ExportAction", ExportAction, exportImage, "Export");
             // Registration order sets toolbar order: pattern button before export button.
             AddCustomActionButton(_patternsButton);
             AddCustomActionButton(_exportButton);
