@@ -16,8 +16,8 @@ namespace CCVMSVxSDKIntegration
     public class CCVMSVxSDK : VMSViewerBase
     {
         #region  Default strings
-        protected override string LoggerFileName { get { return "MockThirdPartyCCVMSPlayer"; } }
-        protected override string SettingsFileName { get { return "MockThirdPartyCCVMSSettings"; } }
+        protected override string LoggerFileName { get { return Constants.LOGGER_FILE_NAME; } }
+        protected override string SettingsFileName { get { return Constants.SETTINGS_FILE_NAME; } }
         #endregion
 
         #region Class Variables
@@ -63,8 +63,8 @@ namespace CCVMSVxSDKIntegration
             var exportImage = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.export_btn.png"));
             // Loaded but never attached to a button, so no stream button appears on the toolbar.
             var streamImage = System.Drawing.Image.FromStream(assembly.GetManifestResourceStream("CCVMSVxSDKIntegration.Resources.stream_btn.png"));
-            _patternsButton = new CustomActionButton(this, "PatternsAction", PatternsAction, patternImage, "Pattern");
-            _exportButton = new CustomActionButton(this, "ExportAction", ExportAction, exportImage, "Export");
+            _patternsButton = new CustomActionButton(this, Constants.PATTERNS_ACTION, PatternsAction, patternImage, "Pattern");
+            _exportButton = new CustomActionButton(this, Constants.EXPORT_ACTION, ExportAction, exportImage, "Export");
             // Registration order sets toolbar order: pattern button before export button.
             AddCustomActionButton(_patternsButton);
             AddCustomActionButton(_exportButton);
