@@ -74,7 +74,7 @@ namespace CCVMSVxSDKIntegration
             // nothing.
             _mediaControl = new MediaControl(_currentDataSource, _currentDataInterface, null, null);
             _mediaControl.SetVideoWindow(VideoPane.Handle);
-            _mediaControl.TimestampEvent += new MediaControl.TimestampEventDelegate(TimestampEvent);
+            _mediaControl.TimestampEvent += TimestampEvent;
             return true;
 
         }
