@@ -601,8 +601,7 @@ namespace CCVMSVxSDKIntegration
         private string EncodeToBase64(string toEncode)
         {
             byte[] toEncodeAsBytes = System.Text.Encoding.ASCII.GetBytes(toEncode);
-            string returnValue = System.Convert.ToBase64String(toEncodeAsBytes);
-            return returnValue;
+            return System.Convert.ToBase64String(toEncodeAsBytes);
         }
     }
 }
