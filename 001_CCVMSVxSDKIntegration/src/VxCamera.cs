@@ -528,8 +528,8 @@ namespace CCVMSVxSDKIntegration
                 return false;
             }
 
-           var folder = await response.Content.ReadAsMultipartAsync();
-            foreach (var content in folder.Contents)
+           var multipart = await response.Content.ReadAsMultipartAsync();
+            foreach (var content in multipart.Contents)
             {
                 var data = await content.ReadAsByteArrayAsync();
                 if(data != null)
