@@ -38,9 +38,9 @@ namespace RegisterVxIntegration
 
             // Reading from LocalMachine under Wow6432Node: the base key's presence is the sign the
             // access-control system is installed.
-            using (RegistryKey newKey = Registry.LocalMachine.OpenSubKey(registryPathBase))
+            using (RegistryKey baseKey = Registry.LocalMachine.OpenSubKey(registryPathBase))
             {
-                if(newKey == null)
+                if(baseKey == null)
                 {
                     Console.WriteLine("Specified key:{0} not found in registry", registryPathBase);
                 }
