@@ -171,20 +171,20 @@ namespace RegisterVxIntegration
             {
                 // Path.Combine keeps the leading ".\" relative part under the exe directory, so
                 // loading works even when the working directory differs from the exe location.
-                Assembly codeSolutionAssembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), dllFullPath));
+                Assembly integrationAssembly = Assembly.LoadFrom(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), dllFullPath));
                 RegistrationServices regSvc = new RegistrationServices();
                 // "/uninstall" must match exactly, case-sensitive, as must "/Release" and
                 // "/Debug".
                 if (options.Contains("/uninstall"))
                 {
-                    regSvc.UnregisterAssembly(codeSolutionAssembly);
+                    regSvc.UnregisterAssembly(integrationAssembly);
                     Console.WriteLine("{0} uninstalled succesfully!", dllFullPath);
                 }
                 else
                 {
                     // SetCodeBase writes the file location into the COM registration, so clients
                     // can load the assembly without it being in the GAC.
-                    regSvc.RegisterAssembly(codeSolutionAssembly, AssemblyRegistrationFlags.SetCodeBase);
+                    regSvc.RegisterAssembly(integrationAssembly, AssemblyRegistrationFlags.SetCodeBase);
                     Console.WriteLine("{0} registered succesfully!", dllFullPath);
                 }
 
