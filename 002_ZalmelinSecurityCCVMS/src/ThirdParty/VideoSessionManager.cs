@@ -140,7 +140,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             // The delete requests are queued from the SDK thread while the lock is held. Each
             // queued worker takes its session out of the dictionary once the lock is free, then
             // disposes it and tells the SDK the session ended.
-            DALRONEXThreadingHelper.SDKDispatch((Action)delegate()
+            DALRONEXThreadingHelper.SDKDispatch(delegate()
             {
                 lock (_lockAllSessions)
                 {
@@ -189,9 +189,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
 
             // rc is read after the dispatch returns, so the result is only correct if SDKDispatch
             // runs the delegate before returning.
-            DALRONEXThreadingHelper.SDKDispatch((Action)delegate()
+            DALRONEXThreadingHelper.SDKDispatch(delegate()
             {
-                rc = (_sdkProcessor).OnSessionCreate(sessionInfo);
+                rc = _sdkProcessor.OnSessionCreate(sessionInfo);
 
                 if (rc == ActionResult.Succeeded)
                 {
@@ -289,7 +289,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
                 // The SDK is told the session ended only after the session has been disposed, and
                 // the call goes through the SDK dispatcher.
                 if (_sdkProcessor != null)
-                    DALRONEXThreadingHelper.SDKDispatch((Action)delegate()
+                    DALRONEXThreadingHelper.SDKDispatch(delegate()
                     {
                         this._sdkProcessor.OnSessionEnd(session.Info);
                     }
