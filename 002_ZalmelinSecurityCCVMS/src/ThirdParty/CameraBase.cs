@@ -78,7 +78,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             SessionInfo = sessionInfo;
 
             // The thread gets the session token in its name.
-            _safeThread = new SafeThread(@"CCVMS - " + sessionInfo.Token, new Action(this.ThreadProcess));
+            _safeThread = new SafeThread(@"CCVMS - " + sessionInfo.Token, ThreadProcess);
 
             // Set this to false for now. Add when PTZ is supported.
             // When PTZ supported, the DLL will handle - OnMouseDown, OnMouseUp, OnMouseMove.

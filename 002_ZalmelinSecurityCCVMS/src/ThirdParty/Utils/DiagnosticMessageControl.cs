@@ -49,7 +49,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
             // to the ListView control.
             _columnSorter = new ListViewColumnSorter();
             this.ListViewItemSorter = _columnSorter;
-            this.ColumnClick +=new ColumnClickEventHandler((sender,e) =>
+            this.ColumnClick += (sender,e) =>
             {
                 if (e.Column == _columnSorter.SortColumn)
                 {
@@ -74,7 +74,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
                 this.Sort();
                 ListViewExtensions.SetSortIcon(this, _columnSorter.SortColumn, _columnSorter.Order);
 
-            });
+            };
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
         {
             if (this.Pause)
                 return;
-            UIHelper.SuspendDrawing(this, new Action(() =>
+            UIHelper.SuspendDrawing(this, () =>
             {
                 lock (this._locker)
                 {
@@ -236,7 +236,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
                     }
                     Columns[3].Text = string.Format("Message - {0} matched, {1} in total", _filtered.Count, _messages.Count);
                 }
-            })); 
+            }); 
 
         }
 
