@@ -249,7 +249,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
                 {
                     // Deleted messages are removed for good. _filtered is rebuilt from what
                     // remains, so the show filter is applied again only if it is set.
-                    this._messages = (from m in this._messages.Cast<DiagnosticMessage>()
+                    this._messages = (from m in this._messages
                                                 where !this.FilterDeleteMatched.Validate(m)
                                                 select m).ToList<DiagnosticMessage>();
                     this._filtered = new List<DiagnosticMessage>(this._messages);
@@ -257,7 +257,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty.Utils
 
                 if (this.FilterShowMatched != null && !this.FilterShowMatched.IsEmpty)
                 {
-                    this._filtered = (from m in this._messages.Cast<DiagnosticMessage>()
+                    this._filtered = (from m in this._messages
                                       where this.FilterShowMatched.Validate(m)
                                       select m).ToList<DiagnosticMessage>();
                 }
