@@ -306,14 +306,14 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             try
             {
                 VideoSession session = GetSession(sessionToken);
-                string r = null;
+                string lastError = null;
                 if (session != null)
                 {
-                    r = session.Info.LastError;
+                    lastError = session.Info.LastError;
                     session.Info.LastError = null;
-                    _logger.Trace("GetLastError({0}) - {1}", sessionToken, r);
+                    _logger.Trace("GetLastError({0}) - {1}", sessionToken, lastError);
                 }
-                return r;
+                return lastError;
             }
             catch { return null; }
 
