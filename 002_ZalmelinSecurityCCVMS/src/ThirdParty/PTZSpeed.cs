@@ -80,9 +80,9 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         /// <summary>
         /// True if zoom differs from the given speed.
         /// </summary>
-        public bool CompareZoomTo(PTZSpeed panTilt)
+        public bool CompareZoomTo(PTZSpeed speed)
         {
-            return Zoom != panTilt.Zoom;
+            return Zoom != speed.Zoom;
         }
 
         public override int GetHashCode()
