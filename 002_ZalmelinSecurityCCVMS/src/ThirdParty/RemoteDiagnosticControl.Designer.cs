@@ -61,7 +61,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             this.textCameraConfiguration = new System.Windows.Forms.TextBox();
             this.textDVRConfiguration = new System.Windows.Forms.TextBox();
             this.label15 = new System.Windows.Forms.Label();
-            this.text3 = new System.Windows.Forms.Label();
+            this.labelDVRConfiguration = new System.Windows.Forms.Label();
             this.tabSettings = new System.Windows.Forms.TabPage();
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.btnPause = new System.Windows.Forms.Button();
@@ -357,7 +357,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             this.tabConfig.Controls.Add(this.textCameraConfiguration);
             this.tabConfig.Controls.Add(this.textDVRConfiguration);
             this.tabConfig.Controls.Add(this.label15);
-            this.tabConfig.Controls.Add(this.text3);
+            this.tabConfig.Controls.Add(this.labelDVRConfiguration);
             this.tabConfig.Location = new System.Drawing.Point(4, 22);
             this.tabConfig.Name = "tabConfig";
             this.tabConfig.Padding = new System.Windows.Forms.Padding(3);
@@ -411,14 +411,14 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
             this.label15.TabIndex = 2;
             this.label15.Text = "Camera Configuration:";
             // 
-            // text3
+            // labelDVRConfiguration
             // 
-            this.text3.AutoSize = true;
-            this.text3.Location = new System.Drawing.Point(300, 20);
-            this.text3.Name = "text3";
-            this.text3.Size = new System.Drawing.Size(98, 13);
-            this.text3.TabIndex = 4;
-            this.text3.Text = "DVR Configuration:";
+            this.labelDVRConfiguration.AutoSize = true;
+            this.labelDVRConfiguration.Location = new System.Drawing.Point(300, 20);
+            this.labelDVRConfiguration.Name = "labelDVRConfiguration";
+            this.labelDVRConfiguration.Size = new System.Drawing.Size(98, 13);
+            this.labelDVRConfiguration.TabIndex = 4;
+            this.labelDVRConfiguration.Text = "DVR Configuration:";
             // 
             // tabSettings
             // 
@@ -633,7 +633,7 @@ namespace Zalmelin.Security.CCVMS.ThirdParty
         public System.Windows.Forms.TextBox textCameraConfiguration;
         public System.Windows.Forms.TextBox textDVRConfiguration;
         private System.Windows.Forms.Label label15;
-        private System.Windows.Forms.Label text3;
+        private System.Windows.Forms.Label labelDVRConfiguration;
         public System.Windows.Forms.TabPage tabVideo;
         public System.Windows.Forms.TabControl tabControl;
         public System.Windows.Forms.TabPage tabSettings;
