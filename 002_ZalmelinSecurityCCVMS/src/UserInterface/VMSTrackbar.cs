@@ -362,11 +362,11 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             }
         }
 
-        private int PixelsPerSecond
+        private int MillisecondsPerPixel
         {
             get
             {
-                // The name says pixels per second, but the value is used as milliseconds per
+                // The value is the number of milliseconds shown per
                 // pixel. At the default Height of 28, integer division gives 1024 / 28 = 36, so
                 // the default 398 px width spans about 14.3 s. Height must stay between 1 and
                 // 1024, because DateTimeToXPosition divides by this value.
@@ -692,7 +692,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             // Positions are measured from the filmstrip centre, which always shows CentreTimeUTC.
             // At 36 ms per pixel on a 398 px control, x = 299 is 100 px right of centre, so it
             // maps to 3.6 s after CentreTimeUTC.
-            return CentreTimeUTC + TimeSpan.FromMilliseconds((double)pos * PixelsPerSecond);
+            return CentreTimeUTC + TimeSpan.FromMilliseconds((double)pos * MillisecondsPerPixel);
         }
 
         /// <summary>
@@ -703,7 +703,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         /// </summary>
         private float DateTimeToXPosition(DateTime dt, bool bounded = true)
         {
-            double msxRelative = (double)((dt - CentreTimeUTC).TotalMilliseconds / PixelsPerSecond);
+            double msxRelative = (dt - CentreTimeUTC).TotalMilliseconds / MillisecondsPerPixel;
             if (msxRelative < float.MinValue)
                 return FilmstripRect.Left;
             if (msxRelative > float.MaxValue)
