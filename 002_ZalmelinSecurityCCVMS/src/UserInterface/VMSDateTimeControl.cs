@@ -80,7 +80,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             // throws.
             switch (mode)
             {
-                case VmsTimePickerMode.HOUR:
+                case VmsTimePickerMode.Hour:
                     txtHr.Text = value;
                     break;
                 case VmsTimePickerMode.Minute:
@@ -148,7 +148,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                     break;
                 case VMSDateSelectionMode.Hour:
                     calendar.Visible = false;
-                    timePicker.TimeMode = VmsTimePickerMode.HOUR;
+                    timePicker.TimeMode = VmsTimePickerMode.Hour;
                     if (txtHr.IsValid)
                     {
                         timePicker.TimeValue = int.Parse(txtHr.Text);
@@ -476,7 +476,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             this.timePicker.Name = "timePicker";
             this.timePicker.Size = new System.Drawing.Size(226, 160);
             this.timePicker.TabIndex = 19;
-            this.timePicker.TimeMode = Zalmelin.Security.CCVMS.UserInterface.VmsTimePickerMode.HOUR;
+            this.timePicker.TimeMode = Zalmelin.Security.CCVMS.UserInterface.VmsTimePickerMode.Hour;
             this.timePicker.TimeValue = 11;
             this.timePicker.Visible = false;
             // 

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 namespace Zalmelin.Security.CCVMS.UserInterface
 {
     /// <summary>
-    /// Clock-face picker. In HOUR mode the 24 hours sit on two rings: outer 0 and 13–23, inner 12
+    /// Clock-face picker. In Hour mode the 24 hours sit on two rings: outer 0 and 13–23, inner 12
     /// and 1–11. Any other mode shows 60 steps, with a label every 5.
     /// </summary>
     internal class VMSTimePicker : UserControl
@@ -26,9 +26,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             get { return _timeValue; }
             set
             {
-                // Out-of-range values are clamped, not rejected: 25 in HOUR mode becomes 23, and
+                // Out-of-range values are clamped, not rejected: 25 in Hour mode becomes 23, and
                 // -3 becomes 0.
-                _timeValue = (TimeMode == VmsTimePickerMode.HOUR) ? 
+                _timeValue = (TimeMode == VmsTimePickerMode.Hour) ? 
                              Math.Min(Math.Max(0, value), 23) :
                              Math.Min(Math.Max(0, value), 59);
                 Invalidate(OuterRectangle);
@@ -43,7 +43,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 _timeMode = value;
                 // _timeMode is set first, so that a value carried over from minute mode, e.g. 45,
                 // is clamped to 23.
-                if (value == VmsTimePickerMode.HOUR)
+                if (value == VmsTimePickerMode.Hour)
                 {
                     TimeValue = Math.Min(Math.Max(0, TimeValue), 23);
                 }
@@ -182,7 +182,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                                     g.SmoothingMode = SmoothingMode.AntiAlias;
 
                                     g.FillEllipse(circlePen.Brush, OuterRectangle);
-                                    if (TimeMode == VmsTimePickerMode.HOUR)
+                                    if (TimeMode == VmsTimePickerMode.Hour)
                                     {
                                         DrawTimes(OuterRectangle, g, Font, HourOuterValues);
                                         DrawTimes(InnerRectangle, g, _innerFont, HourInnerValues, false);
@@ -196,7 +196,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                                     if (HighlightSelection)
                                     {
                                         Rectangle useRect = OuterRectangle;
-                                        if (TimeMode == VmsTimePickerMode.HOUR && HourInnerValues.Contains(TimeValue))
+                                        if (TimeMode == VmsTimePickerMode.Hour && HourInnerValues.Contains(TimeValue))
                                         {
                                             useRect = InnerRectangle;
                                         }
@@ -207,7 +207,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                                         int degreesAngle = (int)(GetAngleForValue(TimeValue) * 180 / Math.PI);
                                         // 30° is one of 12 hour slots; 6° is one of 60 minute
                                         // slots.
-                                        int degreesSelect = (TimeMode == VmsTimePickerMode.HOUR) ? SELECTION_DEGREES_HOUR : SELECTION_DEGREES_MINUTE_SECOND;
+                                        int degreesSelect = (TimeMode == VmsTimePickerMode.Hour) ? SELECTION_DEGREES_HOUR : SELECTION_DEGREES_MINUTE_SECOND;
                                         g.FillPie(hilightPen.Brush, useRect, degreesAngle - 90 - (degreesSelect / 2), degreesSelect);
                                         g.FillEllipse(normalPen.Brush, new Rectangle((this.Width - SELECTION_CENTRE_DOT_SIZE) / 2,
                                                                                      (this.Height - SELECTION_CENTRE_DOT_SIZE) / 2,
@@ -227,7 +227,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         private double GetAngleForValue(int value)
         {
             double angle;
-            if (TimeMode == VmsTimePickerMode.HOUR)
+            if (TimeMode == VmsTimePickerMode.Hour)
             {
                 if (HourOuterValues.Contains(value))
                 {
@@ -255,7 +255,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             Font hilightFont;
             Rectangle ellipseRect;
             bool isInner = false;
-            if (TimeMode == VmsTimePickerMode.HOUR)
+            if (TimeMode == VmsTimePickerMode.Hour)
             {
                 isInner = HourInnerValues.Contains(value);
                 ellipseRect = isInner ? InnerRectangle : OuterRectangle;
@@ -320,7 +320,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             double angle = (Math.Atan2(pt.Y, pt.X) + 2.5 * Math.PI) % (2 * Math.PI);
 
             int valueIdx = 0;
-            if (TimeMode == VmsTimePickerMode.HOUR)
+            if (TimeMode == VmsTimePickerMode.Hour)
             {
                 // Squared distance, compared with the squared inner radius so no square root is
                 // needed.

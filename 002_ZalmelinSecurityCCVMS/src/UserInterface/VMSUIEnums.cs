@@ -47,7 +47,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
     /// </summary>
     public enum VmsTimePickerMode
     {
-        HOUR,
+        Hour,
         Minute,
         Second,
     }
