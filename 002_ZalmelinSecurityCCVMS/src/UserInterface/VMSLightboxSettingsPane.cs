@@ -247,8 +247,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             udPreTime.ValueChanged += new EventHandler(udPreTime_ValueChanged);
             udPostTime.ValueChanged += new EventHandler(udPostTime_ValueChanged);
 			txtLogPath.TextChanged += new EventHandler(txtLogPath_TextChanged);
-            cmbVerbosity.SelectedIndexChanged += new EventHandler(cmbVerbosity_TextChanged);
-            cmbEvMode.SelectedIndexChanged += new EventHandler(cmbEvMode_TextChanged);
+            cmbVerbosity.SelectedIndexChanged += new EventHandler(cmbVerbosity_SelectedIndexChanged);
+            cmbEvMode.SelectedIndexChanged += new EventHandler(cmbEvMode_SelectedIndexChanged);
             ptzTrackbar.ValueChanged += new EventHandler(ptzTrackbar_ValueChanged);
 		}
 
@@ -559,12 +559,12 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             _pendingSettingsEdits["PTZSpeedPercentage"] = ptzTrackbar.Value.ToString();
             EnableCommandButton();
         }
-        void cmbEvMode_TextChanged(object sender, EventArgs e)
+        void cmbEvMode_SelectedIndexChanged(object sender, EventArgs e)
         {
             _pendingSettingsEdits["DefaultEventMode"] = cmbEvMode.Text;
             EnableCommandButton();
         }
-        void cmbVerbosity_TextChanged(object sender, EventArgs e)
+        void cmbVerbosity_SelectedIndexChanged(object sender, EventArgs e)
         {
             _pendingSettingsEdits["LogVerbosity"] = cmbVerbosity.Text;
             EnableCommandButton();
