@@ -624,7 +624,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 foreach (FileSystemAccessRule accessRule in accessControlList)
                 {
                     // Only rules that include all of the write rights (278) are considered.
-                    if ((278 & (int)accessRule.FileSystemRights) != 278)
+                    if ((FileSystemRights.Write & accessRule.FileSystemRights) != FileSystemRights.Write)
                     {
                         continue;
                     }
