@@ -668,15 +668,15 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 _logPathErrorToolTip.Dispose();
             }
-            var toolTip1 = _logPathErrorToolTip = new System.Windows.Forms.ToolTip
+            _logPathErrorToolTip = new System.Windows.Forms.ToolTip
             {
                 IsBalloon = true,
                 ToolTipIcon = System.Windows.Forms.ToolTipIcon.Error,
             };
 
             // Get rid of any stale UI 
-            toolTip1.Show(string.Empty, this.txtLogPath, 0);
-            toolTip1.Show("Unable to write to specified directory.", this.txtLogPath, 2000);
+            _logPathErrorToolTip.Show(string.Empty, this.txtLogPath, 0);
+            _logPathErrorToolTip.Show("Unable to write to specified directory.", this.txtLogPath, 2000);
             // The red border stays until OnShow resets it to black.
             pnlLogBorder.BackColor = Color.Red;
         }
