@@ -27,7 +27,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         public VMSDateTextbox()
         {
             InitializeComponent();
-            _dateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern.ToString();
+            _dateFormat = System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
             
             BorderStyle = BorderStyle.FixedSingle;
 

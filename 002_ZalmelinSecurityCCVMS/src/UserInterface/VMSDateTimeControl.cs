@@ -30,7 +30,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
             // The same culture pattern writes the date text and is the culture DateTime.Parse
             // uses, so text written here parses back under the current culture.
-            _dateFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern.ToString();
+            _dateFormat = CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern;
             // screen out all the dates that this control doesnt support
             calendar.MinDate = VMSConstants.DATE_MIN_VALUE;
             calendar.MaxDate = VMSConstants.DATE_MAX_VALUE;

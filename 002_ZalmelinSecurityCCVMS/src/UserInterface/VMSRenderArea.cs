@@ -57,7 +57,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         {
             if (!PtzEnabled)
             {
-                (this as Control).Cursor = Cursors.Default;
+                Cursor = Cursors.Default;
                 return;
             }           
         }

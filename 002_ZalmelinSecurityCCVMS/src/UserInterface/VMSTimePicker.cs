@@ -305,7 +305,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                 }
                 finally
                 {
-                    if (dimPen != null) ((IDisposable)dimPen).Dispose();
+                    if (dimPen != null) dimPen.Dispose();
                 }
             }
         }

@@ -27,8 +27,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         #region Event Handlers
         public void AddToolbarItem(VMSToolbarItem item)
         {
-            // The item must be an ImageButton, or the cast throws.
-            _toolbarItems.Add((ImageButton)item);
+            _toolbarItems.Add(item);
             LayoutItems();
         }
 
