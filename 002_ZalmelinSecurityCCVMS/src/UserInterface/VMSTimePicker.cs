@@ -299,8 +299,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
                         // Only the label equal to TimeValue is drawn at full strength; in minute
                         // mode only multiples of 5 have labels.
-                        Brush drawPen = (textItems[idx] == TimeValue) ? boldPen.Brush : dimPen.Brush;
-                        g.DrawString(text, font, drawPen, new PointF(centre.X + x, centre.Y + y));
+                        Brush drawBrush = (textItems[idx] == TimeValue) ? boldPen.Brush : dimPen.Brush;
+                        g.DrawString(text, font, drawBrush, new PointF(centre.X + x, centre.Y + y));
                     }
                 }
                 finally
@@ -324,7 +324,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 // Squared distance, compared with the squared inner radius so no square root is
                 // needed.
-                int radius = pt.X * pt.X + pt.Y * pt.Y;
+                int distanceSquared = pt.X * pt.X + pt.Y * pt.Y;
 
                 // Rounds to the nearest slot, and 12 wraps to 0: an angle of 355° gives 11.83,
                 // which rounds to 12 and then to 0.
@@ -333,7 +333,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
                 // Outside the inner circle picks the outer ring; on or inside it picks the inner
                 // ring.
-                if (radius > (InnerRectangle.Width / 2) * (InnerRectangle.Width / 2))
+                if (distanceSquared > (InnerRectangle.Width / 2) * (InnerRectangle.Width / 2))
                 {
                     TimeValue = HourOuterValues[valueIdx];
                 }
