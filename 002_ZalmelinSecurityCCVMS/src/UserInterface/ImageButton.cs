@@ -128,12 +128,12 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                             {
                                 for ( int col = 0; col < bmp.Width; ++col )
                                 {
-                                    Color xpx = bmp.GetPixel(col, row);
+                                    Color pixel = bmp.GetPixel(col, row);
                                     // Only the alpha of each pixel is kept and its RGB is
                                     // replaced. The icon becomes a solid silhouette in the fill
                                     // colour. For example, a pixel (A=200, R=10, G=10, B=10) under
                                     // hover becomes (200, 30, 144, 255).
-                                    bmp.SetPixel(col, row, Color.FromArgb(xpx.A, fill));
+                                    bmp.SetPixel(col, row, Color.FromArgb(pixel.A, fill));
                                 }
                             }
                             this.DrawImageCentered(pe.Graphics, bmp);
