@@ -19,7 +19,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         /// <summary>
         /// Mirrors the ListView item texts. Every handler keeps the two in step.
         /// </summary>
-        private List<string> _presetPositions = new List<string>();
+        private List<string> _presetNames = new List<string>();
 
         public event EventHandler<PresetAddedEventArgs> OnPresetAdded;
         public event EventHandler<PresetRemovedEventArgs> OnPresetRemoved;
@@ -30,16 +30,16 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         {
             get
             {
-                return _presetPositions.ToArray();
+                return _presetNames.ToArray();
             }
             set
             {
                 // Replaces both lists wholesale and raises no preset events.
-                _presetPositions.Clear();
+                _presetNames.Clear();
                 listPresets.Items.Clear();
                 foreach (var v in value)
                 {
-                    _presetPositions.Add(v);
+                    _presetNames.Add(v);
                     listPresets.Items.Add(v);
                 }
             }
@@ -103,7 +103,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         void listPresets_AfterLabelEdit(object sender, LabelEditEventArgs e)
         {
             // The duplicate check is an exact, case-sensitive match against the stored names.
-            if (e.Label != null && _presetPositions.Contains(e.Label))
+            if (e.Label != null && _presetNames.Contains(e.Label))
             {
                 FlashErrorMessage($"Specified Preset '{e.Label}' already exists");
                 e.CancelEdit = true;
@@ -138,7 +138,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                     // A new entry's placeholder was already added to both lists in cmdNew_Click,
                     // so an empty label removes it from both instead of leaving an unnamed item.
                     // The edit is cancelled, so the list writes no label to the removed index.
-                    _presetPositions.Remove(_editedItemsInitialName);
+                    _presetNames.Remove(_editedItemsInitialName);
                     listPresets.Items.RemoveAt(e.Item);
                     e.CancelEdit = true;
                     _editMode = PresetEditMode.None;
@@ -148,8 +148,8 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 // Swap the placeholder name for the typed label. The ListView item takes the new
                 // text itself because the edit is not cancelled.
-                _presetPositions.Remove(_editedItemsInitialName);
-                _presetPositions.Add(e.Label);
+                _presetNames.Remove(_editedItemsInitialName);
+                _presetNames.Add(e.Label);
 
                 if (OnPresetAdded != null)
                 {
@@ -159,7 +159,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             else if (_editMode == PresetEditMode.EditingExisting)
             {
                 // The new name takes the old one's place, so the order stays as displayed.
-                _presetPositions[_presetPositions.IndexOf(_editedItemsInitialName)] = e.Label;
+                _presetNames[_presetNames.IndexOf(_editedItemsInitialName)] = e.Label;
 
                 if (OnPresetReplaced != null)
                 {
@@ -189,7 +189,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             {
                 // The item's Text stays readable after it is removed from the list.
                 item.Remove();
-                _presetPositions.Remove(item.Text);
+                _presetNames.Remove(item.Text);
 
                 if (OnPresetRemoved != null)
                 {
@@ -225,7 +225,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             while (exists);
 
             var item = listPresets.Items.Add(suggestedName);
-            _presetPositions.Add(suggestedName);
+            _presetNames.Add(suggestedName);
             _editedItemsInitialName = suggestedName;
             _editMode = PresetEditMode.CreatingNew;
             item.BeginEdit();
