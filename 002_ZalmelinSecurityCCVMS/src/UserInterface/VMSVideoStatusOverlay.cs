@@ -50,17 +50,17 @@ namespace Zalmelin.Security.CCVMS.UserInterface
 
             // The starting size is 80% of the width in pixels, at least 1. A width of 218 starts
             // at 174.4 px.
-            var grade1Font = new Font("Trebuchet MS", Math.Max(0.8f * Width, 1), FontStyle.Regular, GraphicsUnit.Pixel);
-            var textSize = e.Graphics.MeasureString(Text, grade1Font);
+            var textFont = new Font("Trebuchet MS", Math.Max(0.8f * Width, 1), FontStyle.Regular, GraphicsUnit.Pixel);
+            var textSize = e.Graphics.MeasureString(Text, textFont);
             // Shrinks one pixel per step until the text fits the width or the size reaches 2. The
             // loop runs only while the size is above 2, so a size above 2 on exit means the text
             // fits.
-            while (textSize.Width > Width && grade1Font.Size > 2)
+            while (textSize.Width > Width && textFont.Size > 2)
             {
-                var previousSize = grade1Font.Size;
-                grade1Font.Dispose();
-                grade1Font = new Font("Trebuchet MS", previousSize - 1, FontStyle.Regular, GraphicsUnit.Pixel);
-                textSize = e.Graphics.MeasureString(Text, grade1Font);
+                var previousSize = textFont.Size;
+                textFont.Dispose();
+                textFont = new Font("Trebuchet MS", previousSize - 1, FontStyle.Regular, GraphicsUnit.Pixel);
+                textSize = e.Graphics.MeasureString(Text, textFont);
             }
             var relativeTextPosition = new PointF((Width - textSize.Width) / 2, (Height - textSize.Height) / 2);
 
@@ -68,7 +68,7 @@ namespace Zalmelin.Security.CCVMS.UserInterface
             // returning.
             if (Width <= 0 || Height <= 0)
             {
-                grade1Font.Dispose();
+                textFont.Dispose();
                 return;
             }
 
@@ -82,15 +82,15 @@ namespace Zalmelin.Security.CCVMS.UserInterface
                         offScreenGraphic.FillRectangle(transparent.Brush, new Rectangle(0, 0, Width, Height));
 
                         // Text 
-                        if (grade1Font.Size > 2)
-                            offScreenGraphic.DrawString(Text, grade1Font, Brushes.White, relativeTextPosition);
+                        if (textFont.Size > 2)
+                            offScreenGraphic.DrawString(Text, textFont, Brushes.White, relativeTextPosition);
 
                         //On screen
                         e.Graphics.DrawImageUnscaled(offScreenBitmap, 0, 0);
                     }
                 }
             }
-            grade1Font.Dispose();
+            textFont.Dispose();
         }
 
         /// <summary>OnResize</summary>
