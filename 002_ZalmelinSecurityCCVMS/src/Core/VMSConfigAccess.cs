@@ -169,7 +169,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(filename);
 		        
-                var root = xmlDoc.SelectSingleNode("settings".ToString());
+                var root = xmlDoc.SelectSingleNode("settings");
                 
                 // A missing setting is added as an empty child of settings before the value is
                 // set.
@@ -204,7 +204,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 xmlDoc.XmlResolver = null;
                 xmlDoc.Load(filename);
                 
-                var root = xmlDoc.SelectSingleNode("settings".ToString());
+                var root = xmlDoc.SelectSingleNode("settings");
                 return root.SelectSingleNode(settingName).InnerText;
     		} catch {
             return null;
@@ -230,7 +230,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 // encoding maps them to valid names, and reads must encode the same way.
                 cameraName = XmlConvert.EncodeName(cameraName);
                 
-                var root = xmlDoc.SelectSingleNode("settings".ToString());
+                var root = xmlDoc.SelectSingleNode("settings");
                 
                 if(root.SelectSingleNode(settingName) == null)
                 {
@@ -269,7 +269,7 @@ namespace Zalmelin.Security.CCVMS.Core {
                 
                 cameraName = XmlConvert.EncodeName(cameraName);
                 
-                var root = xmlDoc.SelectSingleNode("settings".ToString());
+                var root = xmlDoc.SelectSingleNode("settings");
                 
                 return root.SelectSingleNode(settingName).SelectSingleNode(cameraName).InnerText;
     		} catch {
