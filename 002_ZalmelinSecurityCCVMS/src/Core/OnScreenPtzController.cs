@@ -80,8 +80,7 @@ namespace Zalmelin.Security.CCVMS.Core {
             var pt = new Point( mousePt.X - ( width / 2 ), mousePt.Y - ( height / 2 ) );
             // Atan2 measures from the positive x axis with y growing down; adding 2.5pi and taking
             // the remainder gives 0 straight up, rising clockwise to just under 2pi.
-            var r = ( Math.Atan2( pt.Y, pt.X ) + ( Math.PI * 2.5 ) ) % ( Math.PI * 2 );
-            return r;
+            return ( Math.Atan2( pt.Y, pt.X ) + ( Math.PI * 2.5 ) ) % ( Math.PI * 2 );
         }
     }
 }
