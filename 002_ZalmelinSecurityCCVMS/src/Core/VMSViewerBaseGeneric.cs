@@ -311,13 +311,13 @@ namespace Zalmelin.Security.CCVMS.Core
         protected abstract string LoggerFileName { get; }
         protected abstract string SettingsFileName { get; }
 
-        protected virtual int PreDefault { get { return 15; } }
-        protected virtual int PostDefault { get { return 15; } }
+        protected virtual int PreDefault { get { return PRE_POST_DEFAULT; } }
+        protected virtual int PostDefault { get { return PRE_POST_DEFAULT; } }
         protected virtual VmsLogVerbosity LogVerbosityDefault { get { return VmsLogVerbosity.General; } }
         protected virtual VmsEventPlaybackMode EventDefault { get { return VmsEventPlaybackMode.Loop; } }
-        protected virtual int PtzDefault { get { return 100; } }
+        protected virtual int PtzDefault { get { return DEFAULT_PTZ_SPEED_PERCENTAGE; } }
         protected virtual VideoProxyMode ProxyModeDefault { get { return VideoProxyMode.PerWindowsSession; } }
-        protected virtual int ProxyIdleTimeoutDefault { get { return 0; } }
+        protected virtual int ProxyIdleTimeoutDefault { get { return PROXY_INFINITE_TIMEOUT; } }
 
         protected virtual string LogPathDefault { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Zalmelin", "Command Centre", "CCVMS"); } }
 
