@@ -519,9 +519,9 @@ namespace Zalmelin.Security.CCVMS.Core
 
             Assembly asm = Assembly.GetExecutingAssembly();
 
-            foreach (var importantUnsupportedUi in this.OptionalUserInterfaces)
+            foreach (var optionalUi in this.OptionalUserInterfaces)
             {
-                switch (importantUnsupportedUi)
+                switch (optionalUi)
                 {
                     case VMSOptionalUserInterfaces.AdjustPTZPresetsPane:
                         {
@@ -531,7 +531,7 @@ namespace Zalmelin.Security.CCVMS.Core
                         }
                     case VMSOptionalUserInterfaces.SaveXMLPresetsPane:
                         break;
-                    default: throw new NotImplementedException("Unsupported interface option: " + importantUnsupportedUi);
+                    default: throw new NotImplementedException("Unsupported interface option: " + optionalUi);
                 }
             }
         }
