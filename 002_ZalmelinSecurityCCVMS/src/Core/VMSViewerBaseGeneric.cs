@@ -586,7 +586,7 @@ namespace Zalmelin.Security.CCVMS.Core
                     {
                         RemoteServerLauncher.LaunchRemoteServer(this.GetType(), _remoteServerProcessName, launchOptions);
 
-                        ((RemotingSDKImplBase<T>)_sdkImpl).ConnnectRemoteClient(RemoteServerCallbackObject, _licenseInfo.LicenseText, launchOptions);
+                        ((RemotingSDKImplBase<T>)_sdkImpl).ConnectRemoteClient(RemoteServerCallbackObject, _licenseInfo.LicenseText, launchOptions);
                     }
                     catch (Exception e)
                     {

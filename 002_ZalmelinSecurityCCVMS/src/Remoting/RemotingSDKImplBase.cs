@@ -97,7 +97,7 @@ namespace Zalmelin.Security.CCVMS.Remoting
         /// Connects to the proxy listening for this integration (the address VMSRemoteService.Start
         /// opens). Throws when the proxy cannot be reached; the viewer retries.
         /// </summary>
-        public void ConnnectRemoteClient(IRemoteServerCallbackInterface callback, string licenseText, VideoProxyLaunchOptions proxyOptions)
+        public void ConnectRemoteClient(IRemoteServerCallbackInterface callback, string licenseText, VideoProxyLaunchOptions proxyOptions)
         {
             // A retry replaces the client of a failed attempt.
             CloseClient();
