@@ -1829,7 +1829,7 @@ namespace Zalmelin.Security.CCVMS.Core
             Keys modifiedKey = key;
 
             // Update held flags
-            if ((int)m.Msg == WM_KEYDOWN)
+            if (m.Msg == WM_KEYDOWN)
             {
                 // See if they are on the viewer and we can actually start moving
                 if (HasPTZPrivilege)
@@ -1937,7 +1937,7 @@ namespace Zalmelin.Security.CCVMS.Core
             }
 
             // Handle changing the key release status
-            if ((int)m.Msg == WM_KEYUP && this._keyWasHeld)
+            if (m.Msg == WM_KEYUP && this._keyWasHeld)
             {
                 // Detect the key being 'released' (or the control key being pressed) while the button has been held
                 this._keyWasHeld = false;
@@ -1945,7 +1945,7 @@ namespace Zalmelin.Security.CCVMS.Core
             }
 
             // Send status off to the keyboard handlers
-            if (this._keyWasHeld || (int)m.Msg == WM_KEYUP ||
+            if (this._keyWasHeld || m.Msg == WM_KEYUP ||
                 key == Keys.Oemcomma || key == Keys.OemPeriod ||
                 key == Keys.ControlKey)
             {
@@ -1971,7 +1971,7 @@ namespace Zalmelin.Security.CCVMS.Core
 
         protected override bool ProcessKeyPreview(ref Message m)
         {
-            if ((int)m.Msg == WM_KEYDOWN || (int)m.Msg == WM_KEYUP)
+            if (m.Msg == WM_KEYDOWN || m.Msg == WM_KEYUP)
             {
                 ProcessKeyPress(ref m, (Keys)((int)m.WParam & 0xFF));
             }
