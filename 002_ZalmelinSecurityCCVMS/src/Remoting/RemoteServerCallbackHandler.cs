@@ -28,10 +28,10 @@ namespace Zalmelin.Security.CCVMS.Remoting
         }
 
         // Pull pre time from settings file
-        public int GetPreTime() { return VMSConfigAccess.ReadSettingFromConfigFile(_settingsFileName, "PreTime", 15); }
+        public int GetPreTime() { return VMSConfigAccess.ReadSettingFromConfigFile(_settingsFileName, "PreTime", VMSViewerBaseGeneric<T>.PRE_POST_DEFAULT); }
 
         // Pull post time from settings file
-        public int GetPostTime() { return VMSConfigAccess.ReadSettingFromConfigFile(_settingsFileName, "PostTime", 15); }
+        public int GetPostTime() { return VMSConfigAccess.ReadSettingFromConfigFile(_settingsFileName, "PostTime", VMSViewerBaseGeneric<T>.PRE_POST_DEFAULT); }
         
         /// <summary>
         /// The save runs on a pool thread so that the WCF callback returns at once and the service
