@@ -73,8 +73,7 @@ namespace Zalmelin.Security.CCVMS.Remoting
 			// The out value is assigned first because C# requires it, and the channel call then
 			// overwrites it with the service's answer.
 			isSupported = false;
-			ActionResult result = Channel.IsFeatureSupported(feature, out isSupported);
-			return result;
+			return Channel.IsFeatureSupported(feature, out isSupported);
 		}
 
 		/// <summary>
@@ -89,14 +88,12 @@ namespace Zalmelin.Security.CCVMS.Remoting
 
 		public ActionResult LoginDVRServer(string ipAddress, string username, string password)
 		{
-			ActionResult result = Channel.LoginDVRServer(ipAddress, username, password);
-			return result;
+			return Channel.LoginDVRServer(ipAddress, username, password);
 		}
 
 		public ActionResult Initialize(DVRConfiguration config, out string sessionToken, out string error)
 		{
-			ActionResult result = Channel.Initialize(config, out sessionToken, out error);
-			return result;
+			return Channel.Initialize(config, out sessionToken, out error);
 		}
 
 		public ActionResult PlayLive(string sessionToken) { return Channel.PlayLive(sessionToken); }
@@ -118,8 +115,7 @@ namespace Zalmelin.Security.CCVMS.Remoting
 			// The empty array only satisfies the out-parameter rule; the service's value always
 			// replaces it.
 			presetNames = new string[0];
-			ActionResult result = Channel.GetPTZPresets(sessionToken, out presetNames);
-			return result;
+			return Channel.GetPTZPresets(sessionToken, out presetNames);
 		}
 
 		public ActionResult GotoPreset(string sessionToken, string presetName) { return Channel.GotoPreset(sessionToken, presetName); }
@@ -129,20 +125,17 @@ namespace Zalmelin.Security.CCVMS.Remoting
 		public ActionResult GetCustomSetting(string sessionToken, string settingName, out string[] options)
 		{
 			options = new string[0];
-			ActionResult result = Channel.GetCustomSetting(sessionToken, settingName, out options);
-			return result;
+			return Channel.GetCustomSetting(sessionToken, settingName, out options);
 		}
 		public ActionResult AdjustPTZPreset(string sessionToken, AdjustPTZAction action, string presetName, out string presetData)
 		{
 			presetData = "";
-			ActionResult result = Channel.AdjustPTZPreset(sessionToken, action, presetName, out presetData);
-			return result;
+			return Channel.AdjustPTZPreset(sessionToken, action, presetName, out presetData);
 		}
 		
 		public ActionResult CustomAction(string sessionToken, string action, object[] args)
 		{
-			ActionResult result = Channel.CustomAction(sessionToken, action, args);
-			return result;
+			return Channel.CustomAction(sessionToken, action, args);
 		}
 		
 		/// <summary>
