@@ -366,10 +366,9 @@ namespace Zalmelin.Security.CCVMS.UserInterface
         {
             get
             {
-                // The value is the number of milliseconds shown per
-                // pixel. At the default Height of 28, integer division gives 1024 / 28 = 36, so
-                // the default 398 px width spans about 14.3 s. Height must stay between 1 and
-                // 1024, because DateTimeToXPosition divides by this value.
+                // At the default Height of 28, integer division gives 1024 / 28 = 36 ms per
+                // pixel, so the default 398 px width spans about 14.3 s. Height must stay between
+                // 1 and 1024, because DateTimeToXPosition divides by this value.
                 return 1024 / Height;
             }
         }
